@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>
+/// Explicit values keep each makeup tool's integer stable.
+/// </summary>
+public enum MakeupType
+{
+    POWDER = 0,
+    COTTONBALL = 1,
+    MUZZLE = 2,
+    EARING = 3,
+};
