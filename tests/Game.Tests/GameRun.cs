@@ -1,0 +1,62 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+
+/// <summary>
+/// Runs the game's start, the Player, as a user runs it: its commands on standard input, one a line.
+/// Each run gets its own folder, used as the user's data directory (where the saves go) and as the
+/// working directory.
+/// </summary>
+public sealed class GameRun
+{
+	public string Home { get; } = Directory.CreateTempSubdirectory("game-test-").FullName;
+
+	/// <summary>What the Player printed: the dumps and the printed addresses.</summary>
+	public string Output { get; private set; } = "";
+
+	/// <summary>What the game logged.</summary>
+	public string Log { get; private set; } = "";
+
+	public GameRun Run(params string[] commands)
+	{
+		string exe = Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "Game.exe" : "Game");
+		ProcessStartInfo start = new ProcessStartInfo(exe)
+		{
+			RedirectStandardInput = true,
+			RedirectStandardOutput = true,
+			RedirectStandardError = true,
+			WorkingDirectory = Home,
+		};
+		start.Environment["XDG_DATA_HOME"] = Home;
+		using (Process game = Process.Start(start))
+		{
+			var log = game.StandardError.ReadToEndAsync();
+			var output = game.StandardOutput.ReadToEndAsync();
+			game.StandardInput.Write(string.Join("\n", commands) + "\n");
+			game.StandardInput.Close();
+			if (!game.WaitForExit(300000))
+			{
+				game.Kill();
+				throw new TimeoutException("the game did not end");
+			}
+			Output = output.Result;
+			Log = log.Result;
+		}
+		return this;
+	}
+
+	/// <summary>The last dump's lines; its first line names the scene.</summary>
+	public string[] LastDump()
+	{
+		string[] lines = Output.Split('\n');
+		int start = Array.FindLastIndex(lines, l => l.StartsWith("scene "));
+		return start < 0 ? new string[0] : lines.Skip(start).TakeWhile((l, i) => i == 0 || !l.StartsWith("scene ")).ToArray();
+	}
+
+	public string Scene()
+	{
+		string[] dump = LastDump();
+		return dump.Length == 0 ? null : dump[0].Substring("scene ".Length);
+	}
+}
