@@ -920,7 +920,7 @@ public class Customer {
             Singleton.GetInstance().PlaySFX("corpsentrance", false);
         }
 
-        if (Singleton.GetInstance()._hook._state == HookState.OFF || Singleton.GetInstance()._hook._state == HookState.LEAVING) {
+        if (Singleton.GetInstance()._hook._state == HookState.IDLE || Singleton.GetInstance()._hook._state == HookState.LEAVING) {
             Singleton.GetInstance().PlaySFX("stretcherzombiepickup", true);
         }
 
@@ -1326,7 +1326,7 @@ public class Customer {
         if (Singleton.GetInstance()._flipCaskets) {
             for (int i = 0; i < _seatStation.Count; i++) {
                 // Changed since left and right sit reversed
-                if (!_seatStation[i]._isOccupied && _seatStation[i]._state == stationState.IDLE) {
+                if (!_seatStation[i]._isOccupied && _seatStation[i]._state == stationState.NONE) {
                     if (room == null)
                         room = _seatStation[i];
                     else if (_seatStation[i].posXML.x > room.posXML.x)
@@ -1337,7 +1337,7 @@ public class Customer {
         else {
             for (int i = 0; i < _seatStation.Count; i++) {
                 // Changed since left and right sit reversed
-                if (!_seatStation[i]._isOccupied && _seatStation[i]._state == stationState.IDLE) {
+                if (!_seatStation[i]._isOccupied && _seatStation[i]._state == stationState.NONE) {
                     if (room == null)
                         room = _seatStation[i];
                     else if (_seatStation[i].posXML.x < room.posXML.x)
@@ -1801,7 +1801,7 @@ public class Customer {
             eDirection dir = _entity.GetDirection();
             _lastDirection = dir;
 
-            if (dir == eDirection.NONE) {
+            if (dir == eDirection.STOP) {
                 _lastwalk = walkAnim.WALK_NONE;
                 PlayIdleAnimation();
             }

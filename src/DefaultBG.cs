@@ -423,7 +423,7 @@ public class DefaultBG : MonoBehaviour, InputHandler
 		// The parent is cleared after the call so the callback fires at most once.
 		_parent = null;//for safety only single call of callback allowed
 	}
-	public void SetCallback(object parent,string callbackfunction,object[] param)
+	public void SetCallback(object parent,string callbackfunction,object[] param = null)
 	{
 		_parameters 		= (param);
 		_parent 			= (parent);

@@ -6,5 +6,6 @@ using UnityEngine;
 public enum GRAVE_states{
 	OPENED=0,
 	CLOSED=1,
-	WITHSAND=2
+	WITHSAND=2,
+	WITHSAND_MID=3
 }

@@ -1009,7 +1009,7 @@ class Interior : MonoBehaviour, InputHandler
 		{
 			if(_hoveredZombie != null)
 			{
-				_hoveredZombie.IncrementPatienceLevel();
+				_hoveredZombie.IncrementPatienceLevel(1);
 			}
 		}
 		else if(Input.GetKeyUp(KeyCode.Space))
@@ -1110,7 +1110,7 @@ class Interior : MonoBehaviour, InputHandler
 			
 		}
 		
-		_stationManager.ApplyScalingOnStations();
+		_stationManager.ApplyScalingOnStations(true);
 		lastHitStation = null;
 		
 		holdZombie = null;

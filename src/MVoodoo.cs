@@ -100,7 +100,7 @@ internal class MVoodoo : Minigame
 				// This overrides the layer-based depth just set, so the detector icon always draws
 				// at depth 600.
 				icon.SetZPosition((float)600);
-				icon.SetVisible(visible: false);
+				icon.SetVisible(false);
 				_icons.Add(icon);
 				_parent._movement.AddToHiddenSpriteList(icon);
 			}
@@ -135,12 +135,12 @@ internal class MVoodoo : Minigame
 				// SetFaceState.
 				if (_currentNodeInfo._name.Contains("mood")){
                     faces.Add(sprite);
-                    sprite.SetVisible(visible: false);
+                    sprite.SetVisible(false);
 					faceRect.Add(new Rect((float)_currentNodeInfo._x, (float)_currentNodeInfo._y, (float)_currentNodeInfo._width, (float)_currentNodeInfo._height));
 				}
 				if (_currentNodeInfo._name.Contains("correct_frame"))
 				{
-					sprite.SetVisible(visible: false);
+					sprite.SetVisible(false);
 					_correctFrameSprite = sprite;
 				}
 				_parent._movement.AddSpriteToWindow(sprite);
@@ -176,7 +176,7 @@ internal class MVoodoo : Minigame
 			float _zPosY = float.Parse(node2.Attributes.GetNamedItem("posY").Value);
 			Sprite currentLoc = new Sprite();
 			currentLoc.InitSprite(_zName, "Images/LevelDetails/Interior/Micro/Voodoo/" + _zName, null);
-			currentLoc.SetPosition(_zPosX, _zPosY, pivotcenter: true, scale: true);
+			currentLoc.SetPosition(_zPosX, _zPosY, true, true);
 			currentLoc.SetZPosition((float)layer * 0.001f);
 			currentLoc.GetGameObject().transform.parent = mggroup.transform;
 			currentLoc.SetAlpha(0f);
@@ -191,7 +191,7 @@ internal class MVoodoo : Minigame
 				float _zMovePosX = float.Parse(node2.Attributes.GetNamedItem("toX").Value);
 				float _zMovePosY = float.Parse(node2.Attributes.GetNamedItem("toY").Value);
 				PointInterpolate pointInterpolate = currentLoc.GetGameObject().AddComponent<PointInterpolate>();
-				float _zHeight = currentLoc.GetSize(justFileSize: true).y;
+				float _zHeight = currentLoc.GetSize(true).y;
 				// The path endpoints are flipped to bottom-origin y and lowered by the sprite
 				// height; the spirit then ping-pongs between them every 2 seconds.
 				pointInterpolate.Initialize(new Vector2(_zPosX, (float)ConsVariable.SCREEN_HEIGHT - _zHeight - _zPosY), new Vector2(_zMovePosX, (float)ConsVariable.SCREEN_HEIGHT - _zHeight - _zMovePosY), 2f, currentLoc);
@@ -200,7 +200,7 @@ internal class MVoodoo : Minigame
 			}
 			// This stores the spirit position flipped back to top-origin y, in the same space as
 			// the scaled mouse coordinates used in the hit tests.
-			Vector2 loc = currentLoc.GetPosition(justFileSize: true);
+			Vector2 loc = currentLoc.GetPosition(true);
 			loc.y = ConsVariable.SCREEN_HEIGHT - loc.y;
 			_locations.Add(new Point(loc.x, loc.y));
 			_parent._movement.AddExitOnlySpriteToWindow(currentLoc);
@@ -210,11 +210,11 @@ internal class MVoodoo : Minigame
 		// layout. This requires _slotsbg to have at least as many entries as _slots.
 		for (int i = 0; i < _slots.Count; i++)
 		{
-			_slots[i].SetVisible(visible: false);
+			_slots[i].SetVisible(false);
 			if (i >= _locations.Count)
 			{
-				_slots[i].SetVisible(visible: false);
-				_slotsbg[i].SetVisible(visible: false);
+				_slots[i].SetVisible(false);
+				_slotsbg[i].SetVisible(false);
 			}
 		}
 		listface.Add(eFaceStates.SAD);
@@ -236,7 +236,7 @@ internal class MVoodoo : Minigame
 		_maphappiness[3].Add(5);
 		SetIcon();
 		DisplayFace();
-		Singleton.GetInstance()._cursorManager.HideCursor(onlyMouse: false);
+		Singleton.GetInstance()._cursorManager.HideCursor(false);
 	}
 
 	public void DestroyMe()
@@ -320,7 +320,7 @@ internal class MVoodoo : Minigame
 		{
 			// x is shifted 5 pixels left before scaling, and y is flipped to bottom-origin, so the
 			// icon sits at the cursor.
-			icon.SetPosition((x - 5f) / ConsVariable._ScaleX, (float)ConsVariable.SCREEN_HEIGHT - y / ConsVariable._ScaleY, pivotcenter: false, scale: true);
+			icon.SetPosition((x - 5f) / ConsVariable._ScaleX, (float)ConsVariable.SCREEN_HEIGHT - y / ConsVariable._ScaleY, false, true);
 		}
 	}
 
@@ -339,18 +339,18 @@ internal class MVoodoo : Minigame
 				state = listface[i];
 			}
 		}
-		_parent.SetFaceState(state, forceChange: true);
+		_parent.SetFaceState(state, true);
 		if (state == eFaceStates.HAPPY)
 		{
 			_correctFadingIn = true;
 			_fadeInPolledTime = 0f;
 			_correctFrameSprite.SetAlpha(0f);
-			_correctFrameSprite.SetVisible(visible: true);
+			_correctFrameSprite.SetVisible(true);
 		}
 		else
 		{
 			_correctFadingIn = false;
-			_correctFrameSprite.SetVisible(visible: false);
+			_correctFrameSprite.SetVisible(false);
 		}
 		if (state == eFaceStates.HAPPY)
 		{
@@ -428,8 +428,8 @@ internal class MVoodoo : Minigame
 			{
 				continue;
 			}
-			_parent._doneButton.SetVisible(visible: true);
-			_parent._doneButtonBG.SetVisible(visible: true);
+			_parent._doneButton.SetVisible(true);
+			_parent._doneButtonBG.SetVisible(true);
 			PointInterpolate pointInter = _locationsSprites[i].GetGameObject().GetComponent<PointInterpolate>();
 			if (pointInter != null)
 			{
@@ -446,7 +446,7 @@ internal class MVoodoo : Minigame
 			_locations.RemoveAt(i);
 			_collected++;
 			DisplayFace();
-			_slots[0].SetVisible(visible: true);
+			_slots[0].SetVisible(true);
 			_slots.RemoveAt(0);
 			_glowParticles[0].Play();
 			_glowParticlesPlaying.Add(_glowParticles[0]);

@@ -30,7 +30,7 @@ public class MainCharacterStats
 	
 	public void loadStats()
 	{
-		Profile profile = ProfileManager.GetInstance().GetActiveProfile();
+		ProfileData profile = ProfileManager.GetInstance().GetActiveProfile();
 		string stats = profile.LoadCharacterStats();
 		Debug.Log(stats);
 		// Saves of two characters or fewer keep the defaults. Anything longer must hold six

@@ -9,4 +9,5 @@ public enum MakeupType
     COTTONBALL = 1,
     MUZZLE = 2,
     EARING = 3,
+    eye = 4,
 };

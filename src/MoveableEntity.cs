@@ -409,16 +409,16 @@ public class MoveableEntity {
 		if (!ignoreDist) {
 			// The y test runs second, so a long vertical gap overrides the horizontal choice.
 			if (Mathf.Abs(distanceX) > distanceRange)
-				_currentDirection = distanceX > 0 ? eDirection.Right : eDirection.Left;
+				_currentDirection = distanceX > 0 ? eDirection.RIGHT : eDirection.LEFT;
 			if (Mathf.Abs(distanceY) > distanceRange)
-				_currentDirection = distanceY > 0 ? eDirection.Down : eDirection.Up;
+				_currentDirection = distanceY > 0 ? eDirection.DOWN : eDirection.UP;
 		}
 		else {
 			if (Mathf.Abs(distanceX) > Mathf.Abs(distanceY)) {
-				_currentDirection = distanceX > 0 ? eDirection.Right : eDirection.Left;
+				_currentDirection = distanceX > 0 ? eDirection.RIGHT : eDirection.LEFT;
 			}
 			else {
-				_currentDirection = distanceY > 0 ? eDirection.Down : eDirection.Up;
+				_currentDirection = distanceY > 0 ? eDirection.DOWN : eDirection.UP;
 			}
 		}
 	}

@@ -360,7 +360,7 @@ public class NoMessWindow : MonoBehaviour
 	/// <param name='cback'>Cback.</param>
 	/// <param name='parent'>Parent.</param>
 	/// <param name='param'>Parameter.</param>
-	public void SetCallback(string cback, object parent, object[] param)
+	public void SetCallback(string cback, object parent, object[] param = null)
 	{
 		_callbackFunction = cback;
 		_parent = parent;

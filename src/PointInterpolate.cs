@@ -268,7 +268,7 @@ public bool _loop; //Reloop the same interpolation
     }
     
 	//Callback 
-	public void SetCallback(object parent, string callbackfunction, object[] param){ 
+	public void SetCallback(object parent, string callbackfunction, object[] param = null){ 
         //Same, just reset _parent ref 
         if (_parent == parent){ 
             reused = true; 

@@ -419,7 +419,7 @@ public class PromptWindow : InputHandler
 		// Restores the pause window only when this prompt hid it.
 		if (_showPause)
 		{
-			Singleton.GetInstance()._pauseWindow.Show();
+			Singleton.GetInstance()._pauseWindow.Show(false);
 		}
 
 		if (_repeatName && Singleton.GetInstance()._createWindow != null)

@@ -135,14 +135,6 @@ public enum levelState{
 	EXPERT=2,		// Level is finished and in expert mode (skilled player)
 	PERFECT=3		// Level is finished and in Perfect/Demon mode (unlike ingame demons, this is finished perfectly, completing all challenges.)
 };
-//States
-public enum personState{
-	RANDOMWALK=0,
-	CHASE_ATTACK=1,			// This state is set when the person is chasing another person to attack him
-	ATTACK_CHARACTER=2,		// This state is set when the person is attempting to attack another person
-	IDLE=3,
-	HIT=4
-};
 public enum sceneType{
 	INTERIOR=0,
     WHACK=1,
@@ -230,14 +222,6 @@ public enum tutorialEventType{
 	EVENT_DEPENDENT=6
 };
 
-//Directions of walking
-public enum walkAnim{
-	WALK_NONE=0,
-	WALK_LEFT=1,
-	WALK_RIGHT=2,
-	WALK_UP=3,
-	WALK_DOWN=4
-};
 //Window states
 public enum windowState {
 	ENTER=0,	// We are entering the screen

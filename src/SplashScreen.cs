@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using UnityEngine;
 using System.Xml;
+using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Splash screen - Show and transition until the game is ready

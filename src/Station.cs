@@ -4,21 +4,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Xml;
 
-public enum GRAVE_states { CLOSED, OPENED, WITHSAND, MAX };
-public enum stationState { ENTER, SEAT_IDLE, EXIT, STRETCHER_IDLE, NONE}
-public enum stationType { STATION_SEAT, STATION_BONE, STATION_MAKEUP, STATION_VOODOO, STATION_DRESS, STATION_VICTROLA, STATION_FEEDING, STATION_PICTURE, STATION_FORMALIN, STATION_CASKET
-	, STATION_TONIC
-	, STATION_GRAVE,STATION_HARVESTER 
-	,STATION_BOWLING_CLOSED,STATION_BOWLING_OPENED,STATION_CASKET_CLOSE,STATION_CASKET_CLOSE_MONEY
-	, STATION_THIEF, STATION_FROGPRINCE, STATION_ZOMBIE, STATION_INVALID_TASK
-	, STATION_SIDEKICK
-	, STATION_JUICPRESS
-	, STATION_SAREN
-	, STATION_GENERALAUCTION
-	, STATION_NECROPUFF
-	, STATION_TRIGGER
-	, STATION_MAX };
-
 public class Station
 {
 	public int _StationIndexInQDS=-1;
@@ -138,16 +123,17 @@ public class Station
 		AddStationImages(name,filename);
 		if(_type == stationType.STATION_GRAVE)
 		{
-			// Random.Range on ints excludes the upper bound, so this always yields OPENED; the
+			// Random.Range on ints excludes the upper bound, so this yields OPENED or CLOSED; the
 			// scene checks below may override it.
 			_graveState = (GRAVE_states)UnityEngine.Random.Range((int)GRAVE_states.OPENED,(int)GRAVE_states.WITHSAND);
 			
 			
-			// Order must match GRAVE_states: OPENED, CLOSED and WITHSAND are indexed by the enum
-			// value in SetGraveState.
+			// Order must match GRAVE_states: OPENED, CLOSED, WITHSAND and WITHSAND_MID are indexed
+			// by the enum value in SetGraveState.
 			_graveListTextures.Add("Images/Stations/grave_opened");
 			_graveListTextures.Add("Images/Stations/grave_closed");
 			_graveListTextures.Add("Images/Stations/"+filename);
+			_graveListTextures.Add("Images/Stations/"+filename+"_mid");
 			
 			if(Singleton.GetInstance()._sceneType == sceneType.ARRANGE_A ||Singleton.GetInstance()._sceneType == sceneType.ARRANGE_B)
 			{
@@ -175,7 +161,7 @@ public class Station
 		tempinset.width = _stationSprite.GetTexture().width;
 		tempinset.height = _stationSprite.GetTexture().height;
 
-		_entityRect = new MoveableEntity(tempinset,ConsVariable.StretcherSpeed);
+		_entityRect = new MoveableEntity(tempinset,ConsVariable.StretcherSpeed, tempinset.x + tempinset.width / 2, ConsVariable.SCREEN_HEIGHT - tempinset.y);
 		_entityRect._useWalkable = false;
 		
 		StationDetails station_details = GetStationDetails();

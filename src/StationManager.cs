@@ -452,7 +452,7 @@ public class StationManager : InputHandler
 					st._waypointIdList.Add(idWaypoint);
 					
 					//Applico l'offset ai waypoint
-					if(Singleton.GetInstance()._sceneType == sceneType.EXTERIOR)
+					if(Singleton.GetInstance()._sceneType == sceneType.WHACK)
 					{
 						if(st._stationLevel == (UpgradeLevel.THIRD))
 						{

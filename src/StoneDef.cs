@@ -690,7 +690,7 @@ class StoneDef : MonoBehaviour, InputHandler{
             return;
         if (!_bulletManager.AllowPowerUp())
             return;
-        if(_bulletManager._shotType == shotType.NORMAL){
+        if(_bulletManager._shotType == shotType.SINGLE){
             // The drop and type rolls are over 1 to 100. The dual and triple chances stack. For
             // example, dual 30 and triple 30 mean type below 30 gives dual, below 60 gives triple,
             // and anything else gives scatter.

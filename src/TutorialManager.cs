@@ -434,7 +434,7 @@ internal class TutorialManager : InputHandler
 			{
 				Customer burger = Singleton.GetInstance()._customerManager.GetCustomerbyId(0);
 				if(burger._state == CustomerState.IDLE && burger._atStation != null
-						&& burger._atStation._type == StationType.SEAT
+						&& burger._atStation._type == stationType.STATION_SEAT
 						&& burger._atStation._state == stationState.SEAT_IDLE)
 				{
 					Vector2 pos = burger._entity.GetPosition();
@@ -603,7 +603,7 @@ internal class TutorialManager : InputHandler
 		
 		if(_movement._state != windowState.HIDDEN)
 		{
-			if(_movement._state == windowState.ENTERING)
+			if(_movement._state == windowState.ENTER)
 			{
 				_movement.SetCallbackOnEntrance("StartLeave", _movement);
 			}

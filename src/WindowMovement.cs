@@ -551,7 +551,7 @@ public class WindowMovement : MonoBehaviour {
         _leaveCycle = f;
     }
 
-    public void ChangeSpriteTexture(string file, int index) {
+    public void ChangeSpriteTexture(string file, int index = 0) {
         if (index >= 0 && index < _sprites.Count)
             _sprites[index].ChangeTexture(Singleton.GetInstance()._textureManager.GetTexture(file));
     }
