@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -17,6 +18,33 @@ public sealed class GameRun
 
 	/// <summary>What the game logged.</summary>
 	public string Log { get; private set; } = "";
+
+	/// <summary>From the start to the main menu: a click skips each splash, the intro's next button ends it.</summary>
+	public static readonly string[] ToMainMenu = { "wait 40", "click 500 400", "wait 40", "click 500 400", "wait 100", "click 980 110", "wait 120" };
+
+	/// <summary>The folder of the save files.</summary>
+	public string Saves { get { return Path.Combine(Home, "ParlourSaves"); } }
+
+	/// <summary>Seeds a saved profile, made active, with the given "key=value" lines of its own.</summary>
+	public GameRun SeedProfile(string name, params string[] lines)
+	{
+		Directory.CreateDirectory(Saves);
+		File.WriteAllText(Path.Combine(Saves, "playerdata.txt"), "All_Players=" + name + "\nActive_User=" + name + "\n");
+		File.WriteAllText(Path.Combine(Saves, "player_" + name + ".txt"), string.Join("\n", lines) + "\n");
+		return this;
+	}
+
+	/// <summary>The keys and values of a save file, as the game wrote them.</summary>
+	public Dictionary<string, string> Saved(string file)
+	{
+		return File.ReadAllLines(Path.Combine(Saves, file)).Where(l => l.Contains('='))
+			.ToDictionary(l => l.Substring(0, l.IndexOf('=')), l => l.Substring(l.IndexOf('=') + 1));
+	}
+
+	public GameRun RunFromMainMenu(params string[] commands)
+	{
+		return Run(ToMainMenu.Concat(commands).ToArray());
+	}
 
 	public GameRun Run(params string[] commands)
 	{

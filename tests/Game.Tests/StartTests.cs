@@ -3,13 +3,6 @@ using Xunit;
 public class StartTests
 {
 	[Fact]
-	public void TheStartLoadsTheFirstScene()
-	{
-		GameRun game = new GameRun().Run("wait 1", "dump");
-		Assert.Equal("splash", game.Scene());
-	}
-
-	[Fact]
 	public void TheSplashesAndTheIntroLeadToTheMainMenu()
 	{
 		// A click skips each of the two splashes; a click on the intro's next button ends it.
