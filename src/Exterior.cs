@@ -171,10 +171,11 @@ class Exterior : MonoBehaviour, InputHandler
             _uiManager._ctimer = CD;
 
             // zombies will start popping up on an interval
-            for (int i = 0; i < _levelCustomerManager._entryZombiesTimer.Count; i--, i++) 
+            for (int i = _levelCustomerManager._entryZombiesTimer.Count - 1; i >= 0; i--) 
             {
-                // Assumes GetAllCustomers lines up index for index with _entryZombiesTimer and
-                // holds at least as many entries.
+                // Each callback removes its own timer from _entryZombiesTimer, so the loop runs
+                // from the end. Assumes GetAllCustomers lines up index for index with
+                // _entryZombiesTimer and holds at least as many entries.
                 _levelCustomerManager._entryZombiesTimer[i].GetComponent<Countdowntimer>().InvokeCallBack();
                 _levelCustomerManager.GetAllCustomers()[i].SetAnimationPatienceLevel();
             }
