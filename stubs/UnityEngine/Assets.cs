@@ -58,8 +58,8 @@ namespace UnityEngine
 			GameObject go = new GameObject(prefabName, true);
 			if (prefabName == "GuiTexturePrefab")
 				go.AddComponent<GUITexture>();
-			else if (prefabName.StartsWith("FontChizz"))
-				go.AddComponent<GUIText>().fontSize = int.Parse(prefabName.Substring("FontChizz".Length));
+			else if (prefabName.StartsWith("Font"))
+				go.AddComponent<GUIText>().fontSize = int.Parse(prefabName.Substring(prefabName.Length - 2));
 			return go;
 		}
 	}

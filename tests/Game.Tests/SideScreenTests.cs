@@ -20,4 +20,22 @@ public class SideScreenTests
 		Assert.Equal("mainmenu", game.Scene());
 		Assert.DoesNotContain("Exception", game.Log);
 	}
+
+	[Fact]
+	public void TheAchievementsRoomShowsTheEarnedTilesAndDescribesTheOneUnderTheMouse()
+	{
+		// Two of the twenty achievements earned, one begun (footwork needs 5).
+		GameRun game = new GameRun().SeedProfile("Ann", "newprofile=0", "achievements=cadaver:1:0|lightout:50:0|footwork:2:0");
+		game.RunFromMainMenu("click 512 278", "wait 80", "move 502 628", "wait 20", "dump", "click 130 40", "wait 80", "dump");
+		string room = game.Output.Split("scene ")[1];
+		Assert.StartsWith("achievements", room);
+		Assert.Contains("/ACHIEVEMNETS/cadaver_default", room);
+		Assert.Contains("/ACHIEVEMNETS/lightout_default", room);
+		Assert.Contains("/ACHIEVEMNETS/footwork_locked", room);
+		Assert.Equal(18, room.Split('\n').Count(line => line.Contains("_locked")));
+		Assert.Contains("text=\"Whack 5 zombie\\nassistants.\"", room);
+		Assert.Contains("text=\"2 / 5\"", room);
+		Assert.Equal("mainmenu", game.Scene());
+		Assert.DoesNotContain("Exception", game.Log);
+	}
 }
