@@ -54,7 +54,7 @@ public class CreditsText : MonoBehaviour
 	List<CreditsEntry> _entryList;
 	int _currentEntryIndex;
 	int _currentNameIndex;
-	CreditsEntryState _currentState;
+	CreditsEntryState _currentState = CreditsEntryState.DISPLAY;
 
 	// Callback
 	CreditsAnimated _callBackSource;

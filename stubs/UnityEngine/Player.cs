@@ -17,17 +17,20 @@ namespace UnityEngine
 
 		/// <summary>
 		/// A scene is an engine asset and is not written: each scene name that the code loads maps to
-		/// the controller class that builds it, with the few Inspector values it needs.
+		/// the controller class that builds it, with the few Inspector values it needs, and the few
+		/// child objects that its code finds in its children.
 		/// </summary>
 		private sealed class SceneSetup
 		{
 			public readonly string[] Components;
 			public readonly Dictionary<string, object> Fields;
+			public readonly SceneSetup[] Children;
 
-			public SceneSetup(string[] components, Dictionary<string, object> fields = null)
+			public SceneSetup(string[] components, Dictionary<string, object> fields = null, params SceneSetup[] children)
 			{
 				Components = components;
 				Fields = fields ?? new Dictionary<string, object>();
+				Children = children;
 			}
 		}
 
@@ -45,7 +48,13 @@ namespace UnityEngine
 			scenes["Minigame"] = new SceneSetup(new[] { "MinigameScript" });
 			scenes["howtobury"] = new SceneSetup(new[] { "HowToBury" });
 			scenes["achievements"] = new SceneSetup(new[] { "AchievementRoom" });
-			scenes["CreditsAnimations"] = new SceneSetup(new[] { "CreditsAnimated" });
+			// The credits text, and one credits scene of the START batch (animationBatchType's default)
+			// whose child plays one clip.
+			scenes["CreditsAnimations"] = new SceneSetup(new[] { "CreditsAnimated" }, null,
+				new SceneSetup(new[] { "CreditsText" }),
+				new SceneSetup(new[] { "CreditsAnimationHandler" }, null,
+					new SceneSetup(new[] { "UnityEngine.Animation" },
+						new Dictionary<string, object> { { "clip", new AnimationClip { name = "credits" } } })));
 			scenes["IntroCinematics"] = new SceneSetup(new[] { "FadeTransition", "CutSceneUi" },
 				new Dictionary<string, object>
 				{
@@ -220,13 +229,21 @@ namespace UnityEngine
 			}
 			EngineLoop.ClearScene();
 			Application.loadedLevelName = name;
-			GameObject root = new GameObject(setup.Components[setup.Components.Length - 1]);
+			Build(name, setup, null);
+		}
+
+		private static void Build(string scene, SceneSetup setup, GameObject parent)
+		{
+			string last = setup.Components[setup.Components.Length - 1];
+			GameObject root = new GameObject(last.Substring(last.LastIndexOf('.') + 1));
+			if (parent != null)
+				root.transform.parent = parent.transform;
 			foreach (string componentName in setup.Components)
 			{
 				Type type = Assembly.GetExecutingAssembly().GetType(componentName);
 				if (type == null)
 				{
-					Debug.LogError("The scene " + name + " needs the class " + componentName);
+					Debug.LogError("The scene " + scene + " needs the class " + componentName);
 					continue;
 				}
 				Component c = (Component)Activator.CreateInstance(type, true);
@@ -241,6 +258,8 @@ namespace UnityEngine
 				root._components.Add(c);
 				EngineLoop.Added(c);
 			}
+			foreach (SceneSetup child in setup.Children)
+				Build(scene, child, root);
 		}
 
 		/// <summary>Prints the loaded scene's name and each active object with its place and any text.</summary>

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Xunit;
 
@@ -35,6 +34,22 @@ public class SideScreenTests
 		Assert.Equal(18, room.Split('\n').Count(line => line.Contains("_locked")));
 		Assert.Contains("text=\"Whack 5 zombie\\nassistants.\"", room);
 		Assert.Contains("text=\"2 / 5\"", room);
+		Assert.Equal("mainmenu", game.Scene());
+		Assert.DoesNotContain("Exception", game.Log);
+	}
+
+	[Fact]
+	public void TheCreditsShowTheirEntriesInTurnAndGoBack()
+	{
+		// Each entry shows for 4 s between half-second fades; back is clicked before the last one ends.
+		GameRun game = new GameRun().RunFromMainMenu("click 512 212", "wait 80", "dump", "wait 300", "dump",
+			"click 130 40", "wait 60", "dump");
+		string[] dumps = game.Output.Split("scene ");
+		Assert.StartsWith("CreditsAnimations", dumps[1]);
+		Assert.Contains("text=\"Made by\"", dumps[1]);
+		Assert.Contains("text=\"The parlour crew\\nTheir zombie friends\\n\"", dumps[1]);
+		Assert.Contains("text=\"Thanks\"", dumps[2]);
+		Assert.Contains("text=\"You, for playing\\n\"", dumps[2]);
 		Assert.Equal("mainmenu", game.Scene());
 		Assert.DoesNotContain("Exception", game.Log);
 	}
