@@ -819,7 +819,7 @@ public class Customer {
         _activity = true;
         var activityTimer = new GameObject();
         activityTimer.name = "timer activity";
-        activityTimer.transform.parent = _customerCurrentGameObject.transform;
+        activityTimer.transform.parent = _customerAnimations.transform;
         var activityCountdown = activityTimer.AddComponent<Countdowntimer>();
         // The timer calls back by method name. Renaming TaskCompleted breaks the callback.
         activityCountdown.Initialize(ptimer,

@@ -81,10 +81,10 @@ class InputManager
                 if (_pushedHandlers.ContainsKey(_inputPriorities[i]))
                 {
                     hit = _pushedHandlers[_inputPriorities[i]].MouseDown(Input.mousePosition.x, Input.mousePosition.y);
-                    // PROCESS_BELOW_LAYERS stops the pass after this handler.
+                    // PROCESS_THIS_LAYER_ONLY stops the pass after this handler.
                     // PROCESS_THIS_LAYER_IF_HIT stops it only on a hit; otherwise later layers are
                     // tried.
-                    if (_inputDictionary[_inputPriorities[i]] == LayerControl.PROCESS_BELOW_LAYERS ||
+                    if (_inputDictionary[_inputPriorities[i]] == LayerControl.PROCESS_THIS_LAYER_ONLY ||
                         (_inputDictionary[_inputPriorities[i]] == LayerControl.PROCESS_THIS_LAYER_IF_HIT && hit == true))
                         return;
                 }
@@ -101,8 +101,8 @@ class InputManager
                 if (_pushedHandlers.ContainsKey(_inputPriorities[i]))
                 {
                     _pushedHandlers[_inputPriorities[i]].MouseUp(Input.mousePosition.x, Input.mousePosition.y);
-                    // Up and move ignore hits; only PROCESS_BELOW_LAYERS stops them.
-                    if (_inputDictionary[_inputPriorities[i]] == LayerControl.PROCESS_BELOW_LAYERS)
+                    // Up and move ignore hits; only PROCESS_THIS_LAYER_ONLY stops them.
+                    if (_inputDictionary[_inputPriorities[i]] == LayerControl.PROCESS_THIS_LAYER_ONLY)
                         return;
                 }
             }
@@ -116,7 +116,7 @@ class InputManager
             if (_pushedHandlers.ContainsKey(_inputPriorities[i]))
             {
                 _pushedHandlers[_inputPriorities[i]].MouseMove(Input.mousePosition.x, Input.mousePosition.y);
-                if (_inputDictionary[_inputPriorities[i]] == LayerControl.PROCESS_BELOW_LAYERS)
+                if (_inputDictionary[_inputPriorities[i]] == LayerControl.PROCESS_THIS_LAYER_ONLY)
                     return;
             }
         }
