@@ -8,7 +8,7 @@ public class SideScreenTests
 	public void HowToBuryTurnsItsPagesAndGoesBack()
 	{
 		// how to play; the right arrow; then the second section's tab; then back.
-		GameRun game = new GameRun().RunFromMainMenu("click 512 344", "wait 80", "click 948 96", "wait 5", "dump",
+		GameRun game = new GameRun().SeedProfile("Ann", "newprofile=0").RunFromMainMenu("click 512 344", "wait 80", "click 948 96", "wait 5", "dump",
 			"click 150 508", "wait 5", "dump", "click 130 40", "wait 60", "dump");
 		string[] dumps = game.Output.Split("scene ");
 		Assert.StartsWith("howtobury", dumps[1]);
@@ -42,7 +42,7 @@ public class SideScreenTests
 	public void TheCreditsShowTheirEntriesInTurnAndGoBack()
 	{
 		// Each entry shows for 4 s between half-second fades; back is clicked before the last one ends.
-		GameRun game = new GameRun().RunFromMainMenu("click 512 212", "wait 80", "dump", "wait 300", "dump",
+		GameRun game = new GameRun().SeedProfile("Ann", "newprofile=0").RunFromMainMenu("click 512 212", "wait 80", "dump", "wait 300", "dump",
 			"click 130 40", "wait 60", "dump");
 		string[] dumps = game.Output.Split("scene ");
 		Assert.StartsWith("CreditsAnimations", dumps[1]);
