@@ -58,8 +58,8 @@ namespace UnityEngine
 			GameObject go = new GameObject(prefabName, true);
 			if (prefabName == "GuiTexturePrefab")
 				go.AddComponent<GUITexture>();
-			else if (prefabName.StartsWith("FontChizz"))
-				go.AddComponent<GUIText>().fontSize = int.Parse(prefabName.Substring("FontChizz".Length));
+			else if (prefabName.StartsWith("Font"))
+				go.AddComponent<GUIText>().fontSize = int.Parse(prefabName.Substring(prefabName.Length - 2));
 			return go;
 		}
 	}
@@ -120,9 +120,9 @@ namespace UnityEngine
 
 		public void SetPixels(Color[] colors)
 		{
-			if (colors.Length != _pixels.Length)
+			if (colors.Length < _pixels.Length)
 				throw new ArgumentException("Array size must be at least width*height");
-			Array.Copy(colors, _pixels, colors.Length);
+			Array.Copy(colors, _pixels, _pixels.Length);
 		}
 
 		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
