@@ -34,6 +34,16 @@ public sealed class GameRun
 		return this;
 	}
 
+	/// <summary>
+	/// A saved profile's progress lines, "leveldata|town=state|state...", for every town of the map:
+	/// the given states for the first towns, the rest unplayed (a profile always holds them all).
+	/// </summary>
+	public static string[] LevelData(params string[] states)
+	{
+		string[] towns = { "funeraria_level_", "hollywood_", "old_west_", "arizona_desert_", "mexican_saloon_", "chinatown_", "factory_", "uptown_america_" };
+		return towns.Select((town, i) => "leveldata|" + town + "=" + (i < states.Length ? states[i] : "0|0")).ToArray();
+	}
+
 	/// <summary>The keys and values of a save file, as the game wrote them.</summary>
 	public Dictionary<string, string> Saved(string file)
 	{
