@@ -92,6 +92,12 @@ public sealed class GameRun
 		return start < 0 ? new string[0] : lines.Skip(start).TakeWhile((l, i) => i == 0 || !l.StartsWith("scene ")).ToArray();
 	}
 
+	/// <summary>The lines of the run's n-th dump, counted from 0; its first line names the scene.</summary>
+	public string[] Dump(int n)
+	{
+		return ("scene " + ("\n" + Output).Split("\nscene ")[n + 1]).Split('\n');
+	}
+
 	public string Scene()
 	{
 		string[] dump = LastDump();

@@ -10,12 +10,6 @@ public class MapTests
 	const string Stone1 = "click 377 216", Stone2 = "click 467 204", Stone3 = "click 557 200", Stone4 = "click 637 216";
 	const string MapBack = "click 62 56", ReplayBack = "click 364 336", ReplayPlay = "click 564 336", Skip = "click 882 730";
 
-	/// <summary>The lines of the run's n-th dump (from 0); its first line names the scene.</summary>
-	static string[] Dump(GameRun game, int n)
-	{
-		return ("scene " + ("\n" + game.Output).Split("\nscene ")[n + 1]).Split('\n');
-	}
-
 	static string[] Profile(params string[] lines)
 	{
 		return lines.Concat(new[] { "newprofile=0" }).ToArray();
@@ -41,11 +35,11 @@ public class MapTests
 		// Levels 1 and 2 done: level 3 is next, level 4 locked; town 2 is shown locked.
 		GameRun game = new GameRun().SeedProfile("bob", Profile(GameRun.LevelData("1|2|0|0").Concat(new[] { "levelselectintro=1|0" }).ToArray()));
 		game.RunFromMainMenu(Play, "wait 120", "dump", Town1, "wait 120", Stone4, "wait 60", "dump", Stone3, "wait 120", "dump");
-		string[] map = Dump(game, 0);
+		string[] map = game.Dump(0);
 		Assert.Contains(map, l => l.StartsWith("/UI/button buttonCity1/buttonCity1 "));
 		Assert.DoesNotContain(map, l => l.StartsWith("/UI/button buttonCity2/"));
 		Assert.Contains(map, l => l.StartsWith("/UI/city2_locked "));
-		string[] town = Dump(game, 1);
+		string[] town = game.Dump(1);
 		Assert.Equal("scene LevelSelect", town[0]);
 		Assert.Contains(town, l => l.Contains("text=\"Funeraria\""));
 		Assert.Contains(town, l => l.StartsWith("/UI/slotindicator pos=542,250,"));
@@ -58,11 +52,11 @@ public class MapTests
 		GameRun game = new GameRun().SeedProfile("bob", Profile(GameRun.LevelData("1|2|0|0").Concat(new[] { "scoredata|funeraria_level_=45|90|0|0" }).ToArray()));
 		game.RunFromMainMenu(Play, "wait 120", Town1, "wait 120", Stone2, "wait 60", "dump", ReplayBack, "wait 60", "dump",
 			Stone1, "wait 60", ReplayPlay, "wait 120", "dump");
-		string[] replay = Dump(game, 0);
+		string[] replay = game.Dump(0);
 		Assert.Contains(replay, l => l.EndsWith("text=\"Play again?\""));
 		Assert.Contains(replay, l => l.EndsWith("text=\"90\""));
 		Assert.DoesNotContain(replay, l => l.StartsWith("/UI/button-PLAY/"));
-		string[] closed = Dump(game, 1);
+		string[] closed = game.Dump(1);
 		Assert.DoesNotContain(closed, l => l.StartsWith("/UI/Play Again/"));
 		Assert.Contains(closed, l => l.StartsWith("/UI/button-PLAY/"));
 		Assert.Equal("Interior", game.Scene());
@@ -73,7 +67,7 @@ public class MapTests
 	{
 		GameRun game = new GameRun().SeedProfile("bob", Profile());
 		game.RunFromMainMenu(Play, "wait 120", Town1, "wait 120", Stone1, "wait 200", "dump", Skip, "wait 120", "dump");
-		string[] cutscene = Dump(game, 0);
+		string[] cutscene = game.Dump(0);
 		Assert.Equal("scene TutorialCinematics", cutscene[0]);
 		Assert.Contains(cutscene, l => l.StartsWith("/frame tutorial1/tutorial1 "));
 		Assert.Contains(cutscene, l => l.StartsWith("/text objects/textcine_tutorial1 ") && l.Contains("Business was dead"));
