@@ -120,9 +120,9 @@ namespace UnityEngine
 
 		public void SetPixels(Color[] colors)
 		{
-			if (colors.Length != _pixels.Length)
+			if (colors.Length < _pixels.Length)
 				throw new ArgumentException("Array size must be at least width*height");
-			Array.Copy(colors, _pixels, colors.Length);
+			Array.Copy(colors, _pixels, _pixels.Length);
 		}
 
 		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
