@@ -40,22 +40,27 @@ public class InteriorTests
 	[Fact]
 	public void TheLevelLoadsShowsItsStartAndAZombieArrivesAndLosesPatience()
 	{
-		// A profile that has not met Gramps yet: his introduction opens when he is knocked out on
-		// his stretcher, and his patience (the halo's stars) then runs down, a star each 8 seconds.
+		// The level loads behind the loading layer (a tip on it), then the start popup plays. A profile
+		// that has not met Gramps yet: his introduction opens when he is knocked out on his
+		// stretcher, and his patience (the halo's stars) then runs down, a star each 8 seconds.
 		GameRun game = new GameRun().SeedProfile("Ann", Profile(AllTutorials, "0|0|0|0"));
-		Play(game, ToLevel1, "wait 180", "dump", "wait 420", "dump", InfoContinue, "wait 60", "dump", "wait 960", "dump");
-		string[] start = game.Dump(0);
-		Assert.Equal("scene Interior", start[0]);
+		Play(game, ToLevel1.Take(5).ToArray(), "wait 40", "dump", "wait 202", "dump", "wait 420", "dump", InfoContinue, "wait 60", "dump",
+			"wait 960", "dump");
+		string[] loading = game.Dump(0);
+		Assert.Equal("scene Interior", loading[0]);
+		Assert.True(Shows(loading, "/loading layer/sprite loading_black "));
+		Assert.StartsWith("Tip: ", Text(loading, "/loading layer/textloading layer "));
+		string[] start = game.Dump(1);
 		Assert.True(Shows(start, "/AnimatedPopup/sprite popup-levelstart "));
 		Assert.Equal("$0", Text(start, "/UI/textcurrentmoney "));
 		Assert.Equal("$40", Text(start, "/UI/textgoaltext "));
 		Assert.True(Shows(start, "/backgrounds/door/door "));
-		string[] arrived = game.Dump(1);
+		string[] arrived = game.Dump(2);
 		Assert.Equal("Gramps", Text(arrived, "/ZombieInfoWindow/textZombieInfoWindow0 "));
 		Assert.True(Shows(arrived, "/zombies/Group Customer customer0/zombie1/zombie1 pos=630,513,"));
 		Assert.False(Shows(arrived, "/zombies/Group Customer customer1/zombie1/"));
-		Assert.Equal(5, Stars(game.Dump(2), 0));
-		Assert.Equal(3, Stars(game.Dump(3), 0));
+		Assert.Equal(5, Stars(game.Dump(3), 0));
+		Assert.Equal(3, Stars(game.Dump(4), 0));
 		Assert.Equal("zombie1", game.Saved("player_Ann.txt")["zombiesplayed"]);
 		Assert.DoesNotContain("Exception", game.Log);
 	}
