@@ -54,4 +54,19 @@ public class ShopTests
 		Assert.Equal("100", saved["money"]);
 		Assert.Contains("|Wardrobe:0:", saved["upgrades"]);
 	}
+
+	[Fact]
+	public void AStationSlotForSaleShowsItsPriceFromTheBuyablesAndBuyingItIsSaved()
+	{
+		// Before funeraria_level_3 a second bone table is for sale (its slot in the level has min="0").
+		GameRun game = new GameRun().SeedProfile("bob", GameRun.LevelData("1|1|0|0").Concat(new[] { "newprofile=0", "money=1000" }).ToArray());
+		game.RunFromMainMenu("click 512 498", "wait 120", "click 190 308", "wait 120", "click 557 200", "wait 250",
+			"move 200 230", "wait 30", "dump", "click 200 230", "wait 60", Buy, "wait 60", Start, "wait 120", "dump");
+		Assert.Contains(game.Dump(0), l => l.StartsWith("/stations/group_BoneTable/buy/"));
+		Assert.Contains(game.Dump(0), l => l.StartsWith("/UpgradeHover/") && l.EndsWith("text=\"$250\""));
+		Assert.Equal("Interior", game.Scene());
+		var saved = game.Saved("player_bob.txt");
+		Assert.Equal("750", saved["money"]);
+		Assert.Equal("BoneTable:True", saved["buyables"]);
+	}
 }
