@@ -45,6 +45,7 @@ public class MicrogameTests
 			string[] paid = game.Dump();
 			Assert.Equal(Bill(paid, 1).Trim(), Text(paid, "/UI/textcurrentmoney "));
 			Assert.True(int.Parse(Bill(paid, 1).Trim().Substring(1)) >= 40);
+			Assert.DoesNotContain("Exception", game.Log);
 		}
 	}
 
@@ -65,6 +66,7 @@ public class MicrogameTests
 			Assert.True(Shows(fixedBones, "/MINIGAME/correct_frame "));
 			game.Do(Done, "wait 200");
 			Assert.Equal(" $30", Bill(game.Dump(), 1));
+			Assert.DoesNotContain("Exception", game.Log);
 		}
 	}
 
@@ -93,6 +95,7 @@ public class MicrogameTests
 			string[] paid = game.Dump();
 			Assert.Equal(Bill(paid, 0).Trim(), Text(paid, "/UI/textcurrentmoney "));
 			Assert.True(int.Parse(Bill(paid, 0).Trim().Substring(1)) >= 40);
+			Assert.DoesNotContain("Exception", game.Log);
 		}
 	}
 
@@ -118,6 +121,7 @@ public class MicrogameTests
 			string[] fed = game.Dump();
 			Assert.False(Shows(fed, "/MINIGAME"));
 			Assert.Equal(" $10", Bill(fed, 1));
+			Assert.DoesNotContain("Exception", game.Log);
 		}
 	}
 
@@ -137,6 +141,7 @@ public class MicrogameTests
 			Assert.True(Shows(full, "/MINIGAME/zombie Faces/mood_happy "));
 			game.Do(Done, "wait 200");
 			Assert.Equal(" $30", Bill(game.Dump(), 1));
+			Assert.DoesNotContain("Exception", game.Log);
 		}
 	}
 
@@ -154,6 +159,7 @@ public class MicrogameTests
 			Assert.True(Shows(madeUp, "/MINIGAME/powderdone "));
 			Assert.True(Shows(madeUp, "/MINIGAME/cottonballdone "));
 			Assert.True(Shows(madeUp, "/MINIGAME/mood_happy "));
+			Assert.DoesNotContain("Exception", game.Log);
 		}
 	}
 
@@ -170,6 +176,7 @@ public class MicrogameTests
 			Assert.True(Shows(snapped, "/MINIGAME/zombie Faces/mood_happy "));
 			Assert.True(Shows(snapped, "/MINIGAME/correct_frame "));
 			Assert.True(Shows(snapped, "/AnimatedPopup/sprite popup-ultra_loca "));
+			Assert.DoesNotContain("Exception", game.Log);
 		}
 	}
 
@@ -190,6 +197,7 @@ public class MicrogameTests
 			Assert.True(Shows(released, "/MINIGAME/mood_happy "));
 			game.Do("wait 30");
 			Assert.True(Shows(game.Dump(), "/AnimatedPopup/sprite popup-ultra_loca "));
+			Assert.DoesNotContain("Exception", game.Log);
 		}
 	}
 
@@ -212,6 +220,7 @@ public class MicrogameTests
 			Assert.False(Shows(after, "/MINIGAME"));
 			Assert.Equal(" $10", Bill(after, 0));
 			Assert.True(Stars(after, 0) < 5);
+			Assert.DoesNotContain("Exception", game.Log);
 		}
 	}
 
