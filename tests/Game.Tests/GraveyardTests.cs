@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -275,31 +273,18 @@ public class GraveyardTests
 	sealed class Live : IDisposable
 	{
 		public readonly GameRun Run = new GameRun();
-		readonly Process _game;
-		readonly System.Text.StringBuilder _log = new System.Text.StringBuilder();
-		int _dumps;
+		readonly LiveGame _game;
 
 		/// <summary>What the game has logged so far.</summary>
 		public string Log
 		{
-			get { lock (_log) return _log.ToString(); }
+			get { return _game.Log; }
 		}
 
 		Live(string[] profile)
 		{
 			Run.SeedProfile("Digger", new[] { "newprofile=0" }.Concat(profile).ToArray());
-			string exe = Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "Game.exe" : "Game");
-			ProcessStartInfo start = new ProcessStartInfo(exe)
-			{
-				RedirectStandardInput = true,
-				RedirectStandardOutput = true,
-				RedirectStandardError = true,
-				WorkingDirectory = Run.Home,
-			};
-			start.Environment["XDG_DATA_HOME"] = Run.Home;
-			_game = Process.Start(start);
-			_game.ErrorDataReceived += (s, e) => { lock (_log) _log.AppendLine(e.Data); };
-			_game.BeginErrorReadLine();
+			_game = new LiveGame(Run);
 		}
 
 		public static Live AfterLevel(string town1Levels, string town2Levels, string scores, params string[] toLevel)
@@ -326,19 +311,12 @@ public class GraveyardTests
 
 		public void Send(params string[] commands)
 		{
-			foreach (string c in commands)
-				_game.StandardInput.WriteLine(c);
-			_game.StandardInput.Flush();
+			_game.Do(commands);
 		}
 
 		public List<string> Dump()
 		{
-			string end = "end-of-dump-" + (++_dumps);
-			Send("dump", end);
-			List<string> lines = new List<string>();
-			for (string line = _game.StandardOutput.ReadLine(); line != null && line != "unknown command: " + end; line = _game.StandardOutput.ReadLine())
-				lines.Add(line);
-			return lines;
+			return _game.Dump().ToList();
 		}
 
 		public string Scene()
@@ -375,9 +353,7 @@ public class GraveyardTests
 
 		public void Dispose()
 		{
-			_game.StandardInput.Close();
-			if (!_game.WaitForExit(60000))
-				_game.Kill();
+			_game.Dispose();
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System.Linq;
 using Xunit;
+using static GameRun;
 
 /// <summary>
 /// A level (scene Interior) reached from the main menu: its loading and start, serving zombies,
@@ -241,19 +242,4 @@ public class InteriorTests
 			.Select(e => string.Join("\n", e.Split('\n').TakeWhile((line, i) => i == 0 || line.StartsWith("   at ")))).ToArray();
 	}
 
-	static bool Shows(string[] dump, string start)
-	{
-		return dump.Any(line => line.StartsWith(start));
-	}
-
-	static string Text(string[] dump, string start)
-	{
-		string line = dump.First(l => l.StartsWith(start) && l.Contains(" text=\""));
-		return line.Substring(line.IndexOf(" text=\"") + 7).TrimEnd('"');
-	}
-
-	static int Stars(string[] dump, int zombie)
-	{
-		return dump.Count(line => line.StartsWith("/zombies/Group Customer customer" + zombie + "/Halo Stars/halo"));
-	}
 }

@@ -1,11 +1,8 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
+using static GameRun;
 
 /// <summary>
 /// The microgames of the parlour, each opened as Bonnie works the station that asks for it in a level
@@ -265,80 +262,9 @@ public class MicrogameTests
 		return dump;
 	}
 
-	static bool Shows(string[] dump, string start)
-	{
-		return dump.Any(line => line.StartsWith(start));
-	}
-
-	static string Text(string[] dump, string start)
-	{
-		string line = dump.First(l => l.StartsWith(start) && l.Contains(" text=\""));
-		return line.Substring(line.IndexOf(" text=\"") + 7).TrimEnd('"');
-	}
-
-	/// <summary>A zombie's patience: the stars of its halo.</summary>
-	static int Stars(string[] dump, int zombie)
-	{
-		return dump.Count(line => line.StartsWith("/zombies/Group Customer customer" + zombie + "/Halo Stars/halo"));
-	}
-
 	/// <summary>The bill shown over a zombie: what its served stations have earned.</summary>
 	static string Bill(string[] dump, int zombie)
 	{
 		return Text(dump, "/zombies/Group Customer customer" + zombie + "/textGroup Customer customer" + zombie + "0 ");
-	}
-}
-
-/// <summary>
-/// The game played while it runs, as a user plays it: the test reads a dump before its next move,
-/// as the microgames deal their bones, suits and dishes at random.
-/// </summary>
-sealed class LiveGame : IDisposable
-{
-	private readonly Process _game;
-	private readonly StringBuilder _log = new StringBuilder();
-
-	public LiveGame(GameRun run)
-	{
-		ProcessStartInfo start = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "Game.exe" : "Game"))
-		{
-			RedirectStandardInput = true,
-			RedirectStandardOutput = true,
-			RedirectStandardError = true,
-			WorkingDirectory = run.Home,
-		};
-		start.Environment["XDG_DATA_HOME"] = run.Home;
-		_game = Process.Start(start);
-		_game.ErrorDataReceived += (sender, e) => { lock (_log) _log.AppendLine(e.Data); };
-		_game.BeginErrorReadLine();
-	}
-
-	/// <summary>What the game logged so far.</summary>
-	public string Log { get { lock (_log) return _log.ToString(); } }
-
-	public void Do(params string[] commands)
-	{
-		foreach (string command in commands)
-			_game.StandardInput.WriteLine(command);
-		_game.StandardInput.Flush();
-	}
-
-	/// <summary>The screen now: a dump, read up to the Player's answer to a command it does not know.</summary>
-	public string[] Dump()
-	{
-		Do("dump", "end-of-dump");
-		List<string> lines = new List<string>();
-		string line;
-		while ((line = _game.StandardOutput.ReadLine()) != null && line != "unknown command: end-of-dump")
-			lines.Add(line);
-		return lines.SkipWhile(l => !l.StartsWith("scene ")).ToArray();
-	}
-
-	public void Dispose()
-	{
-		_game.StandardInput.Close();
-		if (!_game.WaitForExit(60000))
-			_game.Kill();
-		_game.Dispose();
 	}
 }
