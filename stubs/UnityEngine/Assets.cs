@@ -269,9 +269,6 @@ namespace UnityEngine
 
 		public bool isPlaying { get { return _playing != null; } }
 
-		/// <summary>The name of the clip that plays now, or null.</summary>
-		public string playingClip { get { return _playing; } }
-
 		public void AddClip(AnimationClip newClip, string newName)
 		{
 			_clips[newName] = newClip;

@@ -20,9 +20,9 @@ namespace UnityEngine
 		}
 
 		/// <summary>Scaled seconds since the start.</summary>
-		public static float time { get; internal set; }
+		internal static float time { get; set; }
 
-		public static int frameCount { get; internal set; }
+		internal static int frameCount { get; set; }
 
 		/// <summary>Unscaled seconds since the start, a fixed 1/60 s a frame.</summary>
 		public static float realtimeSinceStartup { get { return frameCount * FrameTime; } }

@@ -128,9 +128,9 @@ namespace UnityEngine
 		public GameObject gameObject { get { return this; } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
 
-		public bool activeSelf { get { return _activeSelf; } }
+		internal bool activeSelf { get { return _activeSelf; } }
 
-		public bool activeInHierarchy
+		internal bool activeInHierarchy
 		{
 			get
 			{
@@ -350,7 +350,7 @@ namespace UnityEngine
 				_parent._children.Add(this);
 		}
 
-		public Vector3 lossyScale
+		internal Vector3 lossyScale
 		{
 			get
 			{
@@ -393,8 +393,6 @@ namespace UnityEngine
 		{
 			get { return _parent == null ? this : _parent.root; }
 		}
-
-		public int childCount { get { return _children.Count; } }
 
 		public int GetChildCount()
 		{
