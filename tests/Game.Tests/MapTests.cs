@@ -77,4 +77,17 @@ public class MapTests
 		game.RunFromMainMenu(Play, "wait 120", Town1, "wait 120", Stone1, "wait 120", "dump");
 		Assert.Equal("Interior", game.Scene());
 	}
+
+	[Fact]
+	public void ATownsFirstLevelLeadsThroughItsIntroCutsceneToTheShop()
+	{
+		// Town 1 done: the second town's first level plays its intro once, then the shop opens.
+		GameRun game = new GameRun().SeedProfile("bob", Profile(GameRun.LevelData("1|1|1|1", "0|0")
+			.Concat(new[] { "levelselectintro=1|0", "cutscenes=TutorialCinematics" }).ToArray()));
+		game.RunFromMainMenu(Play, "wait 200", "click 400 508", "wait 120", "click 467 204", "wait 200", "dump", Skip, "wait 150", "dump");
+		Assert.Equal("scene T2introCinematics", game.Dump(0)[0]);
+		Assert.Contains(game.Dump(0), l => l.StartsWith("/text objects/textcine_t2intro "));
+		Assert.Equal("Upgrade", game.Scene());
+		Assert.Equal("TutorialCinematics|T2introCinematics", game.Saved("player_bob.txt")["cutscenes"]);
+	}
 }
