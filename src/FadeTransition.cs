@@ -9,9 +9,6 @@ using System;
 /// </summary>
 public class FadeTransition : MonoBehaviour
 {
-	private const float FADE_TIME = 0.5f;
-	private const float LAYER = 1000f;	//in front of every other 2D layer
-
 	private Sprite2D _black;
 	private Action _afterFade;
 	private float _polled;
@@ -26,11 +23,7 @@ public class FadeTransition : MonoBehaviour
 	{
 		if (_black == null)
 		{
-			_black = new Sprite2D();
-			_black.InitSprite("fade_black", "Images/black");
-			_black.SetPosition(0f, 0f, ConsVariable.SCREEN_WIDTH, ConsVariable.SCREEN_HEIGHT, true);
-			_black.SetZPosition(LAYER);
-			_black.SetAlpha(0f);
+			_black = Transition.BlackLayer("fade_black", 0f);
 		}
 		_black.SetVisible(true);
 		_fading = true;
@@ -43,16 +36,7 @@ public class FadeTransition : MonoBehaviour
 			return;
 		}
 
-		if (Singleton.GetInstance()._useEffects)
-		{
-			_polled += Time.deltaTime;
-		}
-		else
-		{
-			_polled = FADE_TIME;
-		}
-
-		float ratio = Mathf.Clamp01(_polled / FADE_TIME);
+		float ratio = Transition.FadeStep(ref _polled);
 		_black.SetAlpha(ratio);
 
 		if (ratio < 1f)

@@ -27,11 +27,7 @@ public class Transition : MonoBehaviour
 
 	public void Initialize(bool fadeIn, string scene = null)
 	{
-		Sprite2D black = new Sprite2D();
-		black.InitSprite("transition_black", "Images/black");
-		black.SetPosition(0f, 0f, ConsVariable.SCREEN_WIDTH, ConsVariable.SCREEN_HEIGHT, true);
-		black.SetZPosition(LAYER);
-		black.SetAlpha(fadeIn ? 1f : 0f);
+		Sprite2D black = BlackLayer("transition_black", fadeIn ? 1f : 0f);
 
 		Transition fade = black.GetGameObject().AddComponent<Transition>();
 		fade._black = black;
@@ -51,16 +47,7 @@ public class Transition : MonoBehaviour
 			return;
 		}
 
-		if (Singleton.GetInstance()._useEffects)
-		{
-			_polled += Time.deltaTime;
-		}
-		else
-		{
-			_polled = FADE_TIME;
-		}
-
-		float ratio = Mathf.Clamp01(_polled / FADE_TIME);
+		float ratio = FadeStep(ref _polled);
 		_black.SetAlpha(_fadeIn ? 1f - ratio : ratio);
 
 		if (ratio < 1f)
@@ -79,6 +66,29 @@ public class Transition : MonoBehaviour
 
 		Singleton.GetInstance()._applicationToLoad = _scene;
 		Application.LoadLevel("Flush");
+	}
+
+	/// <summary>
+	/// A full-screen black layer in front of every other 2D layer, at the given alpha.
+	/// </summary>
+	internal static Sprite2D BlackLayer(string name, float alpha)
+	{
+		Sprite2D black = new Sprite2D();
+		black.InitSprite(name, "Images/black");
+		black.SetPosition(0f, 0f, ConsVariable.SCREEN_WIDTH, ConsVariable.SCREEN_HEIGHT, true);
+		black.SetZPosition(LAYER);
+		black.SetAlpha(alpha);
+		return black;
+	}
+
+	/// <summary>
+	/// Adds one frame to a fade's polled time (all of it with effects off) and returns how far the
+	/// fade has gone, 0 to 1.
+	/// </summary>
+	internal static float FadeStep(ref float polled)
+	{
+		polled = Singleton.GetInstance()._useEffects ? polled + Time.deltaTime : FADE_TIME;
+		return Mathf.Clamp01(polled / FADE_TIME);
 	}
 
 	void OnDestroy()
