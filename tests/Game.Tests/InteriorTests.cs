@@ -205,22 +205,40 @@ public class InteriorTests
 	}
 
 	[Fact]
-	public void TheTutorialLevelsBubblesLeadThroughServingTheFirstZombie()
+	public void TheTutorialLevelsBubblesLeadThroughServingBothZombiesToItsEnd()
 	{
-		// A profile that has not played: the first level is the tutorial level.
+		// A profile that has not played: the first level is the tutorial level. The second zombie
+		// wakes and walks off: Bonnie whacks it back to sleep (the clicks follow its path), and it is
+		// served like the first. The last bubble, the recap, the saved tutorial, and on to level 1.
 		GameRun game = new GameRun().SeedProfile("Ann", Profile(string.Empty, "0|0|0|0"));
+		string[] whacks = { "547 490", "511 482", "476 473", "440 465", "404 456", "369 447", "335 435", "302 419", "269 402", "236 386", "214 375" };
 		Play(game, ToLevel1, new[] { "wait 440", "dump", "wait 160", "dump", "click 512 300", "wait 10", "dump", "down " + OnStretcher, "wait 2",
 			"move 600 300", "wait 2", "move 440 215", "wait 2", "dump", "up 440 215", "wait 10", "dump", "click " + BoneTable, "wait 300", "dump",
 			"down " + OnBoneTable, "wait 2", "move 700 300", "wait 2", "move 850 340", "wait 2", "up 850 340", "wait 10", "dump",
-			"click " + Casket, "wait 360", "dump", "click 512 300", "wait 30", "dump" });
+			"click " + Casket, "wait 360", "dump", "click 512 300", "wait 30", "dump", "wait 120" }
+			.Concat(whacks.SelectMany(at => new[] { "click " + at, "wait 20" })).Concat(new[] { "wait 30" })
+			.Concat(Drag("223 379", BoneTable)).Concat(new[] { "click " + BoneTable, "wait 300" }).Concat(Drag(OnBoneTable, Casket))
+			.Concat(new[] { "click " + Casket, "wait 360", "dump", "click 512 300", "wait 300", "dump", "click 512 149", "wait 100", "dump",
+			"click 882 730", "wait 400", "dump" }).ToArray());
 		string[] bubbles = { "Welcome to the parlour!", "on stretchers.", "Press on the zombie", "onto the bone table", "Now click the bone table",
 			"into the casket", "Click the casket", "Served!" };
 		for (int i = 0; i < bubbles.Length; i++)
 			Assert.Contains(bubbles[i], Text(game.Dump(i), "/Tutorials/tutorial window/texttutorial window0 ").Replace("\\n", " "));
-		string[] end = game.Dump(8);
-		Assert.Equal("$30", Text(end, "/UI/textcurrentmoney "));
-		Assert.False(Shows(end, "/Tutorials/tutorial window/texttutorial window0 "));
-		Assert.False(Shows(end, "/zombies/Group Customer customer0/zombie1/"));
+		string[] served = game.Dump(8);
+		Assert.Equal("$30", Text(served, "/UI/textcurrentmoney "));
+		Assert.False(Shows(served, "/Tutorials/tutorial window/texttutorial window0 "));
+		Assert.False(Shows(served, "/zombies/Group Customer customer0/zombie1/"));
+		string[] closing = game.Dump(9);
+		Assert.Contains("first day", Text(closing, "/Tutorials/tutorial window/texttutorial window0 ").Replace("\\n", " "));
+		Assert.Equal("$54", Text(closing, "/UI/textcurrentmoney "));
+		Assert.Contains(game.Dump(10), l => l.StartsWith("/UI/UI_LevelRecap/textUI_LevelRecap0 ") && l.EndsWith("text=\"Zombies prepared: 2 out of 2\""));
+		Assert.Equal("scene Localvl1Cinematics", game.Dump(11)[0]);
+		var saved = game.Saved("player_Ann.txt");
+		Assert.Equal("funeraria_level_0|when_zombie_did_wake|end_first_level", saved["tutorial"]);
+		Assert.Equal("54", saved["money"]);
+		// Level 1, not the tutorial level again: it has a clock.
+		Assert.Equal("Interior", game.Scene());
+		Assert.True(Shows(game.LastDump(), "/UI/arrow clock_arrow01/sprite clock_arrow"));
 		Assert.DoesNotContain("Exception", game.Log);
 	}
 
