@@ -68,12 +68,10 @@ namespace UnityEngine
 	{
 		private readonly string _text;
 
-		public TextAsset(string text)
+		internal TextAsset(string text)
 		{
 			_text = text;
 		}
-
-		public string text { get { return _text; } }
 
 		public override string ToString()
 		{
@@ -166,7 +164,7 @@ namespace UnityEngine
 		}
 	}
 
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+	public enum TextAnchor { UpperLeft, UpperCenter, MiddleLeft, MiddleCenter }
 
 	public enum TextAlignment { Left, Center, Right }
 
@@ -206,13 +204,11 @@ namespace UnityEngine
 			float x = pixelOffset.x, y = pixelOffset.y - h;
 			switch (anchor)
 			{
-				case TextAnchor.UpperCenter: case TextAnchor.MiddleCenter: case TextAnchor.LowerCenter: x -= w / 2f; break;
-				case TextAnchor.UpperRight: case TextAnchor.MiddleRight: case TextAnchor.LowerRight: x -= w; break;
+				case TextAnchor.UpperCenter: case TextAnchor.MiddleCenter: x -= w / 2f; break;
 			}
 			switch (anchor)
 			{
-				case TextAnchor.MiddleLeft: case TextAnchor.MiddleCenter: case TextAnchor.MiddleRight: y += h / 2f; break;
-				case TextAnchor.LowerLeft: case TextAnchor.LowerCenter: case TextAnchor.LowerRight: y += h; break;
+				case TextAnchor.MiddleLeft: case TextAnchor.MiddleCenter: y += h / 2f; break;
 			}
 			return new Rect(x, y, w, h);
 		}
@@ -224,11 +220,6 @@ namespace UnityEngine
 		public Color color = new Color(0.5f, 0.5f, 0.5f, 0.5f);
 		public Rect pixelInset;
 		public Texture texture;
-
-		public override Rect GetScreenRect()
-		{
-			return pixelInset;
-		}
 	}
 
 	public class GUISkin : Object
@@ -238,13 +229,13 @@ namespace UnityEngine
 	/// <summary>A clip's curves were never part of the source: a placeholder clip only lasts its length.</summary>
 	public class AnimationClip : Object
 	{
-		public float length = 1f;
+		internal float length = 1f;
 	}
 
-	public enum WrapMode { Default = 0, Once = 1, Loop = 2 }
-	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+	public enum WrapMode { Once = 1 }
+	public enum PlayMode { StopAll = 4 }
 	public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
-	public enum AnimationPlayMode { Stop = 0, Queue = 1, Mix = 2 }
+	public enum AnimationPlayMode { Stop = 0, Queue = 1 }
 
 	/// <summary>Plays clips by name, one at a time, with a queue; it keeps which clip plays and for how long.</summary>
 	public class Animation : Behaviour
@@ -255,7 +246,7 @@ namespace UnityEngine
 		private float _time;
 
 		public bool playAutomatically = true;
-		public WrapMode wrapMode = WrapMode.Default;
+		public WrapMode wrapMode;
 		public AnimationClip clip;
 
 		internal override Component CloneFor(GameObject go)
@@ -305,12 +296,8 @@ namespace UnityEngine
 			return Play(animationName);
 		}
 
-		public void PlayQueued(string animationName)
-		{
-			PlayQueued(animationName, QueueMode.CompleteOthers, PlayMode.StopSameLayer);
-		}
-
-		public void PlayQueued(string animationName, QueueMode queue, PlayMode mode)
+		/// <summary>There is one layer: the play mode changes nothing.</summary>
+		public void PlayQueued(string animationName, QueueMode queue = QueueMode.CompleteOthers, PlayMode mode = PlayMode.StopAll)
 		{
 			if (!_clips.ContainsKey(animationName))
 				return;
@@ -337,7 +324,7 @@ namespace UnityEngine
 			if (_playing == null)
 				return;
 			_time += Time.deltaTime;
-			if (_time < _clips[_playing].length || wrapMode == WrapMode.Loop)
+			if (_time < _clips[_playing].length)
 				return;
 			_playing = null;
 			if (_queued.Count > 0)
@@ -348,7 +335,7 @@ namespace UnityEngine
 	/// <summary>A placeholder for a sound file: its name and a length of one second.</summary>
 	public class AudioClip : Object
 	{
-		public float length = 1f;
+		internal float length = 1f;
 	}
 
 	/// <summary>There is no sound device: a source keeps its clip, volume and whether it plays.</summary>

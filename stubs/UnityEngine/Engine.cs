@@ -7,7 +7,7 @@ namespace UnityEngine
 {
 	public static class Time
 	{
-		public const float FrameTime = 1f / 60f;
+		private const float FrameTime = 1f / 60f;
 		private static float _timeScale = 1f;
 
 		/// <summary>A fixed 1/60 s a frame, times timeScale.</summary>
@@ -40,8 +40,8 @@ namespace UnityEngine
 		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
 		LeftBracket = 91, RightBracket = 93,
 		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		Keypad0 = 256, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
-		UpArrow = 273, DownArrow, RightArrow, LeftArrow
+		Keypad1 = 257, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8,
+		RightArrow = 275, LeftArrow
 	}
 
 	/// <summary>The input of the current frame, as the Player sets it.</summary>
@@ -123,8 +123,6 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		public static int width { get; private set; } = 1024;
-		public static int height { get; private set; } = 768;
 		public static bool fullScreen { get; set; }
 		public static bool showCursor { get; set; } = true;
 
@@ -135,8 +133,6 @@ namespace UnityEngine
 
 		public static void SetResolution(int w, int h, bool full)
 		{
-			width = w;
-			height = h;
 			fullScreen = full;
 		}
 	}
@@ -186,7 +182,7 @@ namespace UnityEngine
 			Console.Error.WriteLine("Error: " + message);
 		}
 
-		public static void LogException(Exception exception)
+		internal static void LogException(Exception exception)
 		{
 			Console.Error.WriteLine("Exception: " + exception);
 		}

@@ -76,11 +76,6 @@ namespace UnityEngine
 			return !(a == b);
 		}
 
-		public static implicit operator bool(Object exists)
-		{
-			return exists != null;
-		}
-
 		public override bool Equals(object other)
 		{
 			return other is Object && this == (Object)other;
@@ -182,7 +177,7 @@ namespace UnityEngine
 			return AddComponent(type);
 		}
 
-		public Component AddComponent(Type type)
+		internal Component AddComponent(Type type)
 		{
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c.Attach(this);
@@ -282,11 +277,6 @@ namespace UnityEngine
 		public T GetComponent<T>() where T : Component
 		{
 			return _gameObject.GetComponent<T>();
-		}
-
-		public T[] GetComponentsInChildren<T>() where T : Component
-		{
-			return _gameObject.GetComponentsInChildren<T>();
 		}
 	}
 

@@ -187,8 +187,7 @@ public class InteriorTests
 		Assert.Equal("1|0|0|0", saved["serveddata|funeraria_level_"]);
 		Assert.Equal("1|0|0|0", saved["escapeddata|funeraria_level_"]);
 		Assert.Equal("80", saved["money"]);
-		// The graveyard game is not this level's: only its own loading may fail here.
-		Assert.All(Crashes(game), trace => Assert.Contains("at StoneDef.", trace));
+		Assert.DoesNotContain("Exception", game.Log);
 
 		// Only the bone table's work is done: the messed table earns no bonus, both escape, and the
 		// recap's first button replays the level.
@@ -251,13 +250,6 @@ public class InteriorTests
 	static string[] Drag(string from, string to)
 	{
 		return new[] { "down " + from, "wait 2", "move 600 300", "wait 2", "move " + to, "wait 2", "up " + to, "wait 5" };
-	}
-
-	/// <summary>Each exception the game logged: its message line and the stack lines under it.</summary>
-	static string[] Crashes(GameRun game)
-	{
-		return game.Log.Split("\nException: ").Skip(1)
-			.Select(e => string.Join("\n", e.Split('\n').TakeWhile((line, i) => i == 0 || line.StartsWith("   at ")))).ToArray();
 	}
 
 }
