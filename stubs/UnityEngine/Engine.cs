@@ -131,6 +131,7 @@ namespace UnityEngine
 			get { return new Resolution { width = 1024, height = 768 }; }
 		}
 
+		/// <summary>The screen stays 1024x768: only the full-screen flag of a request is kept.</summary>
 		public static void SetResolution(int w, int h, bool full)
 		{
 			fullScreen = full;
