@@ -404,8 +404,8 @@ public class AnimatedSprite3D : MonoBehaviour{
 		float offsetY = _mainCenter.y - _currentFramePtr._center.y;
 
 		if (_sprite.GetFlipped ()) {
-			// Uses _mainFramePtr, which is set only by Play.
-			offsetX = _mainFramePtr._size.x - _mainCenter.x - (_currentFramePtr._size.x - _currentFramePtr._center.x);
+			// Uses _mainSize, the size of the main frame.
+			offsetX = _mainSize.x - _mainCenter.x - (_currentFramePtr._size.x - _currentFramePtr._center.x);
 		}
 
 		_sprite.SetPosition (_mainPos.x + offsetX, _mainPos.y + offsetY, false, true);
@@ -777,7 +777,7 @@ public class AnimatedSpriteController : MonoBehaviour {
 		_loop = loop ;
 		_play = true;
 		
-		DisplayFrame (_currentFrame);
+		DisplayFrame (_activeTimeline._frames[_currentFrame]);
 	}
 
 	//Note does not reset frame
