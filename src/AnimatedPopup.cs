@@ -258,6 +258,8 @@ public class AnimatedPopup
     private void End()
     {
         _active = false;
+        if (bgSprite != null)
+            bgSprite.SetVisible(false);
         if (_autoDestroy)
         {
             Destroy();
