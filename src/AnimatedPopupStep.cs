@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// This is a struct, so copies share the batch list. Clear on one copy empties the list the other
@@ -53,19 +54,19 @@ public struct AnimatedPopupStep
             switch (att.Name)
             {
                 // Enum.Parse, bool.Parse and float.Parse throw on unknown or malformed values, and
-                // float.Parse follows the current culture's decimal separator. Unrecognised
+                // float.Parse uses the invariant culture's decimal separator. Unrecognised
                 // attribute names are ignored.
                 case "type": type = (AnimatedPopupType)Enum.Parse(typeof(AnimatedPopupType), att.Value); break;
                 case "name": name = att.Value; break;
                 case "clip": clip = att.Value; break;
                 case "queue": queue = bool.Parse(att.Value); break;
-                case "duration": duration = float.Parse(att.Value); break;
-                case "x": x = float.Parse(att.Value); break;
-                case "y": y = float.Parse(att.Value); break;
-                case "fromX": fromX = float.Parse(att.Value); break;
-                case "fromY": fromY = float.Parse(att.Value); break;
-                case "alphaFrom": alphaFrom = float.Parse(att.Value); break;
-                case "alphaTo": alphaTo = float.Parse(att.Value); break;
+                case "duration": duration = float.Parse(att.Value, CultureInfo.InvariantCulture); break;
+                case "x": x = float.Parse(att.Value, CultureInfo.InvariantCulture); break;
+                case "y": y = float.Parse(att.Value, CultureInfo.InvariantCulture); break;
+                case "fromX": fromX = float.Parse(att.Value, CultureInfo.InvariantCulture); break;
+                case "fromY": fromY = float.Parse(att.Value, CultureInfo.InvariantCulture); break;
+                case "alphaFrom": alphaFrom = float.Parse(att.Value, CultureInfo.InvariantCulture); break;
+                case "alphaTo": alphaTo = float.Parse(att.Value, CultureInfo.InvariantCulture); break;
             }
 
             if (type == AnimatedPopupType.play_batch || type == AnimatedPopupType.hide_batch)
