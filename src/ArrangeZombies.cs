@@ -943,7 +943,7 @@ public class ArrangeZombies : MonoBehaviour, InputHandler
 			return false;
 		
 		// If the zombie was once on a hanger, set its references to -1 
-		if(hanger != prevhanger && prevhanger != null) prevhanger._zombieIndex = -1;
+		if(mouseup && hanger != prevhanger && prevhanger != null) prevhanger._zombieIndex = -1;
 		if(hanger != null)
 		{
 			Station h_st = _stationManager.GetStationFromID(hanger._closestStation);
