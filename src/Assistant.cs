@@ -1085,11 +1085,6 @@ public class Assistant {
 		
 		if (_assignedStations != null)
 		{
-			foreach (Station st in _assignedStations)
-			{
-				st.DestroyStation();
-			}
-			
 			_assignedStations.Clear();
 			_assignedStations = null;
 		}
@@ -1132,7 +1127,6 @@ public class Assistant {
 		
 		if (_atStation != null)
 		{
-			_atStation.DestroyStation();
 			_atStation = null;
 		}
 	}
