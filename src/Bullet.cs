@@ -87,12 +87,14 @@ public class Bullet {
 		vec.y = vec.y / ConsVariable._ScaleY;
 		start.x = ConsVariable.StoneDef_StartX;
 		start.y = ConsVariable.StoneDef_StartY;
+		if(vec.x == start.x && vec.y == start.y)
+			return false;
 		Rect rec = new Rect(0,0,1024,768);
 		bool idle = true;
 		float i = 1;
 		// Extends the launch-to-aim line in steps of 0.1 until it leaves the screen, so the shot
 		// passes the aim point; with i=1 the first candidate is the aim point itself. An aim point
-		// equal to the start never moves the end, so the loop would not finish.
+		// equal to the start gives no direction, so that shot is refused above.
 		while(idle){
 			end = Utils.VectorInterpolate(i,start,vec);
 			idle = rec.Contains(end);

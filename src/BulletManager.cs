@@ -149,7 +149,8 @@ public class BulletManager
 
         if (b != null)
         {
-            b.Use(new Vector2(x, y));
+            if (!b.Use(new Vector2(x, y)))
+                return;
 
             // Bullet 0 is already fired at this point. The extra shots reuse bullets 1 and up, so
             // a single-bullet pool never fires power-up shots.

@@ -165,9 +165,18 @@ sealed class LiveGame : IDisposable
 		Do("dump", "end-of-dump");
 		List<string> lines = new List<string>();
 		string line;
-		while ((line = _game.StandardOutput.ReadLine()) != null && line != "unknown command: end-of-dump")
+		while ((line = ReadLine()) != null && line != "unknown command: end-of-dump")
 			lines.Add(line);
 		return lines.SkipWhile(l => !l.StartsWith("scene ")).ToArray();
+	}
+
+	/// <summary>The game's next printed line; a game that prints nothing for a minute has hung.</summary>
+	string ReadLine()
+	{
+		var line = _game.StandardOutput.ReadLineAsync();
+		if (!line.Wait(60000))
+			throw new TimeoutException("the game hung");
+		return line.Result;
 	}
 
 	public void Dispose()

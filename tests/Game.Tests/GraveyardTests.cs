@@ -28,6 +28,9 @@ public class GraveyardTests
 			Vec pickUp = Pos(dump.Single(l => Regex.IsMatch(l, @"^/(dual|triple|scatter)_powerup pos=")));
 			game.Send("click " + (int)pickUp.X + " " + (int)pickUp.Y, "wait 10");
 			Assert.Contains(game.Dump(), l => l.EndsWith("text=\"x 5\""));
+			// A click on Johnny's launch point itself gives no direction: nothing is thrown, the game goes on.
+			game.Send("click 512 228", "wait 10");
+			Assert.Contains(game.Dump(), l => l.EndsWith("text=\"x 5\""));
 			game.Send("click 512 600", "wait 10");
 			Assert.Contains(game.Dump(), l => l.EndsWith("text=\"x 4\""));
 			string score = game.Continue();
