@@ -462,13 +462,13 @@ public class BulletManager
 
     public void ShowTargetTrail(float x, float y)
     {
-        // Input comes in screen space. Dividing by the scale gives a point where the start X stays
-        // unscaled but the start Y is scaled, so the two axes mix coordinate spaces.
+        // Input comes in screen space. Dividing by the scale gives a point in the same unscaled
+        // space as the start X and start Y.
         x /= ConsVariable._ScaleX;
         y /= ConsVariable._ScaleY;
 
         float v1x = ConsVariable.StoneDef_StartX;
-        float v1y = ConsVariable.StoneDef_StartY * ConsVariable._ScaleY;
+        float v1y = ConsVariable.StoneDef_StartY;
 
         float dY = (v1y - y) / _targettrail.Count;
         float dX = (v1x - x) / _targettrail.Count;
