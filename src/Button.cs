@@ -307,7 +307,7 @@ public class Button
 					Sprite sprite = _buttonSprites[i];
 			
 					if(i == 0)
-						sprite.SetVisible(true);
+						sprite.SetVisible(_currentVisibility);
 					else
 						sprite.SetVisible(false);
 				}
@@ -317,7 +317,7 @@ public class Button
 					Sprite2D sprite2D = _buttonSprites2D[i];
 			
 					if(i == 0)
-						sprite2D.SetVisible(true);
+						sprite2D.SetVisible(_currentVisibility);
 					else
 						sprite2D.SetVisible(false);
 				}
@@ -330,7 +330,7 @@ public class Button
 					Sprite sprite = _buttonSprites[i];
 			
 					if(i == (_buttonSprites.Count -1))
-						sprite.SetVisible(true);
+						sprite.SetVisible(_currentVisibility);
 					else
 						sprite.SetVisible(false);
 				}
@@ -341,7 +341,7 @@ public class Button
 					Sprite2D sprite2D = _buttonSprites2D[i];
 			
 					if(i == (_buttonSprites2D.Count -1))
-						sprite2D.SetVisible(true);
+						sprite2D.SetVisible(_currentVisibility);
 					else
 						sprite2D.SetVisible(false);
 				}
@@ -792,16 +792,16 @@ public class Button
 	
 	public void DestroySprites()
 	{		
-		// Callbacks are dropped even when no plain sprites exist.
+		// Callbacks are dropped even when the button has no sprites.
 		DestroyCallbacks();
 		
-		// 2D buttons return here, so their sprites and group are not destroyed.
-		if(_buttonSprites.Count == 0)
+		// Buttons with no sprites return here.
+		if(_buttonSprites.Count == 0 && _buttonSprites2D.Count == 0)
 			return;
 
 		// Taken before the sprites are destroyed, since the parent is read through the first
 		// sprite.
-		GameObject parentObj = _buttonSprites[0].GetGameObject().transform.parent.gameObject;
+		GameObject parentObj = _buttonSprites.Count > 0 ? _buttonSprites[0].GetGameObject().transform.parent.gameObject : _buttonSprites2D[0].GetGameObject().transform.parent.gameObject;
 	
 		iscale = null;		
 		_activeSprite = null;
