@@ -477,7 +477,7 @@ public class Person
 
 			_activeAnimation.SetVisible(true);
 
-			_activeAnimation.Play (loop, _animspeed, animname, 0, false);
+			_activeAnimation.Play (loop, updateframe, animname, 0, false);
 
 
 			_activeAnimation.SetZPosition(calcLayer);
