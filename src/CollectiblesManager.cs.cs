@@ -322,6 +322,13 @@ class CollectiblesManager : InputHandler
                 // Fade is scheduled two seconds after the last item is found.
                 if (_counter == _spritesCollectibles.Count)
                 {
+                    if(_timer == null)
+                    {
+                        _timer = new GameObject();
+                        _timer.name = "collectibles_showtimer";
+                        _timer.transform.parent = _parentGroup.transform;
+                    }
+
                     Countdowntimer interval = _timer.AddComponent<Countdowntimer>() as Countdowntimer;
                     interval.Initialize(2f, "StartFadeUI", _timer, this);
                     interval.StartTimer();
