@@ -30,7 +30,7 @@ public class CreditsAnimationHandler : MonoBehaviour
 
 	public void Initialize()
 	{
-		if (alwaysShow) { return; }
+		if (alwaysShow) { enabled = false; return; }
 
 		// Disabled so Update cannot report an end before Play is called.
 		enabled = false;
