@@ -1250,6 +1250,11 @@ public class Customer {
 
         var interpolateText = _customerAnimations.GetComponent<InterpolationText>();
 
+        if (interpolateText == null) {
+            interpolateText = _customerAnimations.AddComponent<InterpolationText>();
+            _textList.Add(interpolateText);
+        }
+
         // To follow correct index
         if (interpolateText != null) {
             interpolateText.fadeOutAt = .8f;
@@ -1810,7 +1815,7 @@ public class Customer {
                 // The vampire uses the left sheet for both sides. The right side is mirrored by
                 // PlayAnimation through the "right" check.
                 if (IsVampire() && (_lastwalk == walkAnim.WALK_LEFT || _lastwalk == walkAnim.WALK_RIGHT)) {
-                    PlayAnimation("walk_attack", _walkAnimations[0], true, true);
+                    PlayAnimation("walk_attack", _lastwalk == walkAnim.WALK_RIGHT ? _walkAnimations[1] : _walkAnimations[0], true, true);
                 }
                 else {
                     // Maps the direction onto _walkAnimations by subtracting one. This relies on
@@ -2748,7 +2753,7 @@ public class Customer {
     public void ApproachJohnny() {
         var zombiepos = _targetEntity.GetPosition();
         // _lastDirection comes from the last walking frame. The attack map has no entry for NONE.
-        PlayAnimation(_attackMap[_lastDirection], "main");
+        PlayAnimation("walk_attack", _attackMap[_lastDirection], false, true);
         Debug.Log("attacking " + _attackMap[_lastDirection]);
         _as._animatedSprite3D._loop = false;
         _as.SetCallBack("GoToExit", this);
