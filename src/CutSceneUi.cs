@@ -37,6 +37,7 @@ public class CutSceneUi : MonoBehaviour
 	//For Timer until Cutscene Transitions to Next
 	private NumericProcess transitionTimer;
 	private float polledTime = 0;
+	private bool fadeStarted = false;
 
 	#endregion
 	
@@ -112,6 +113,8 @@ public class CutSceneUi : MonoBehaviour
 	
 	public void StartFadeToSkipScene()
 	{
+		if (fadeStarted) { return; }
+		fadeStarted = true;
 		//Disable Buttons once pressed
 		skipButton.SetDisabled(true);
 		continueButton.SetDisabled(true);
@@ -133,6 +136,9 @@ public class CutSceneUi : MonoBehaviour
 	
 	public void StartFadeToNextScene()
 	{
+		// Once a fade has begun, the release of the click that began it and later clicks change
+		// nothing.
+		if (fadeStarted) { return; }
 		//Advance index to get next text
 		if(textIndex < textList.Count - 1){
 			textIndex++;
@@ -146,6 +152,7 @@ public class CutSceneUi : MonoBehaviour
 
 		//If end of Cutscene enable fade out
 		if(fadeOutOnContinue){
+			fadeStarted = true;
 			
 			//Disable Buttons once pressed
 			skipButton.SetDisabled(true);
