@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -18,6 +19,7 @@ internal class Cutscene : MonoBehaviour
     private Button _skipButton;
     private Button _continueButton;
     private bool _pause;
+    private bool _ended;
      
     void Start()
     {
@@ -91,12 +93,12 @@ internal class Cutscene : MonoBehaviour
                     string id = attrCol.GetNamedItem("id").Value;
                     Debug.Log("id: " + id);
                     string text = Singleton.GetInstance()._stringManager.GetStringFromTable(id);
-                    // float.Parse uses the current culture, so a decimal point in these attributes
-                    // can fail to parse under a comma-decimal locale.
-                    float posX = float.Parse(attrCol.GetNamedItem("posX").Value);
-                    float posY = float.Parse(attrCol.GetNamedItem("posY").Value);
-                    float showAt = float.Parse(attrCol.GetNamedItem("showAt").Value);
-                    float time = float.Parse(attrCol.GetNamedItem("time").Value); ;
+                    // Parsed with the invariant culture, so a decimal point in these attributes
+                    // reads the same under any locale.
+                    float posX = float.Parse(attrCol.GetNamedItem("posX").Value, CultureInfo.InvariantCulture);
+                    float posY = float.Parse(attrCol.GetNamedItem("posY").Value, CultureInfo.InvariantCulture);
+                    float showAt = float.Parse(attrCol.GetNamedItem("showAt").Value, CultureInfo.InvariantCulture);
+                    float time = float.Parse(attrCol.GetNamedItem("time").Value, CultureInfo.InvariantCulture); ;
 
                     Text frameText = new Text();
                     frameText.NormalText(text, textCoditions, id, TextWrapMode.NONE, 100);
@@ -143,8 +145,8 @@ internal class Cutscene : MonoBehaviour
                     frame.UpdateUnplayed();
             }
 
-            // Any finished frame ends the scene, and since the check runs each frame this can
-            // start another outgoing transition on the next update.
+            // Any finished frame ends the scene; EndCutScene starts its outgoing transition only
+            // once.
             if (frame.FrameFinishedPlaying())
             {
                 EndCutScene();
@@ -195,6 +197,9 @@ internal class Cutscene : MonoBehaviour
 
     public void EndCutScene()
     {
+        if (_ended)
+            return;
+        _ended = true;
         Transition trans = this.gameObject.AddComponent<Transition>();
         // The indexer throws KeyNotFoundException if this scene has no entry in the transition
         // file.
