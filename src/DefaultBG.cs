@@ -722,7 +722,8 @@ public class DefaultBG : MonoBehaviour, InputHandler
 		{
 			customer.DecrementPatienceLevel(true);
 		}
-		_minigameManager.DestroyMe();
+		if(_minigameManager != null)
+			_minigameManager.DestroyMe();
 		DestroyVariables();
 
 		// The group is destroyed with a short delay but this component at once; the tutorial event
