@@ -68,7 +68,7 @@ public class FadeEntranceItem
         _duration = duration;
         _queueTime = queueTime;
 
-        _originalPosition = _animatedSprite.GetPosition(false);
+        _originalPosition = _animatedSprite3D.GetPosition(false);
 
         _yOffset = 15.0f;
 
