@@ -659,6 +659,9 @@ class Interior : MonoBehaviour, InputHandler
 			if(tutorialNeeded)
 			{
 				PlayAfterTutorial();
+				_repairManager.OnBonnieEntry();
+				_collectibleManager.OnBonnieEntry();
+				_protectFromZombieManager.OnBonnieEntry();
 				return;
 			}
 		}
@@ -669,6 +672,9 @@ class Interior : MonoBehaviour, InputHandler
 		{
 			//make zombies not show up until the bubbles are cleared
 			//pausing doesn't count - it won't advance
+			_repairManager.OnBonnieEntry();
+			_collectibleManager.OnBonnieEntry();
+			_protectFromZombieManager.OnBonnieEntry();
 			return;	
 		}
 		
