@@ -49,12 +49,13 @@ class BezierInterpolation : MonoBehaviour, Interpolate{
 		Type t = _parent.GetType();
 		
 		System.Reflection.MethodInfo m = t.GetMethod(_callback);
+		object invokedParent = _parent;
 		if(m != null)
 			m.Invoke(_parent, _param);
 
-		// If SetCallback re-registered the same parent, the parent survives this one run so a loop
-		// can fire again.
-		if(!reused)
+		// If SetCallback registered again, the registered parent survives this one run so a loop or
+		// a chained callback can fire.
+		if(!reused && _parent == invokedParent)
 			_parent = null;
 
 		reused = false;

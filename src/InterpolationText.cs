@@ -298,15 +298,16 @@ public class InterpolationText : MonoBehaviour
 		
 		// Looks up a public method by name; if none matches, nothing is called.
 		MethodInfo info = _parent.GetType().GetMethod(_callback);
+		object invokedParent = _parent;
 		
 		if(info != null)
 		{
 			info.Invoke(_parent, _param);
 		}
 		
-		// If the callback registers again on the same parent, that parent is kept. Otherwise it is
+		// If the callback registers again, the registered parent is kept. Otherwise it is
 		// dropped, so the callback fires only once.
-		if(!reused)
+		if(!reused && _parent == invokedParent)
 		{
 			_parent=null;
 		}

@@ -256,12 +256,13 @@ public bool _loop; //Reloop the same interpolation
 		sprcopy.SetVisible(_keepVisible);
 		
         MethodInfo method = _parent.GetType().GetMethod(_callback); 
+        object invokedParent = _parent;
         if(method != null){ 
             method.Invoke(_parent, _param); 
         } 
         
 		//Not allow to maintain (Chaining possible) 
-        if (!reused){ 
+        if (!reused && _parent == invokedParent){ 
             _parent = null; 
         } 
         reused = false; 
