@@ -26,7 +26,7 @@ public class LevelCustomerDetails
         // GetNamedItem returns null for a missing attribute, so reading Value throws and stops the
         // whole parse.
         _id = int.Parse(attrib.GetNamedItem("id").Value);
-        _timeIn = float.Parse(attrib.GetNamedItem("timeIn").Value);
+        _timeIn = float.Parse(attrib.GetNamedItem("timeIn").Value, System.Globalization.CultureInfo.InvariantCulture);
         _pairId = int.Parse(attrib.GetNamedItem("pairId").Value);
     }
 
