@@ -1071,7 +1071,6 @@ internal class LevelSelect : MonoBehaviour, InputHandler
             buttonGroup.name = "button " + det._name;
 
             // Each triple gets a fresh rect list. The old list stays owned by the previous button.
-            _buttonRects.Clear();
             _buttonRects = new List<Rect>();
         }
 
