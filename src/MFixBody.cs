@@ -141,11 +141,19 @@ public class MFixBody : Minigame
 		{
 			sprite.DestroySprite();
 		}
+		foreach (Sprite sprite in _lfeets)
+		{
+			sprite.DestroySprite();
+		}
 		foreach (Sprite sprite in _rhands)
 		{
 			sprite.DestroySprite();
 		}
 		foreach (Sprite sprite in _rfeets)
+		{
+			sprite.DestroySprite();
+		}
+		foreach (Sprite sprite in _xrayCorrectList)
 		{
 			sprite.DestroySprite();
 		}
@@ -157,7 +165,9 @@ public class MFixBody : Minigame
 		_lhands.Clear();
 		_rhands.Clear();
 		_rfeets.Clear();
+		_lfeets.Clear();
 		_xrayList.Clear();
+		_xrayCorrectList.Clear();
 		_indexes.Clear();
 		_randomInIndex.Clear();
 		foreach (List<Sprite> list in _groupFix)
