@@ -166,6 +166,7 @@ class MPhoto : Minigame
 							unselect.SetZPosition(layer * 0.001f);
 							unselect.GetGameObject().transform.parent = mggroup.transform;
 							unselect.SetAlpha(1);
+							_sprites.Add(unselect);
 
 							layer++;
 	
@@ -367,6 +368,9 @@ class MPhoto : Minigame
 
 				// Removing a marking from all four lists together keeps the indices aligned and
 				// stops the same spot from being collected twice.
+				_sprites.Add(_markingSprites[i]);
+				_sprites.Add(_markingSamples[i]);
+				_sprites.Add(_markingDisabled[i]);
 				_markingSprites.RemoveAt(i);
 				_locations.RemoveAt(i);
 				_markingSamples.RemoveAt(i);
