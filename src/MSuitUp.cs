@@ -191,12 +191,13 @@ internal class MSuitUp : Minigame
             if (_dressHappiness[i] == eFaceStates.HAPPY)
             {
                 // For the customer with _index 1, a HAPPY dress at slot 2 is moved to slot 0.
-                // Whatever mood dress 0 had is overwritten, and _currentDress is not re-evaluated
-                // after the swap.
+                // Whatever mood dress 0 had is overwritten, and _currentDress moves to the now SAD
+                // slot 2.
                 if (zombiedetails._index == 1 && i == 2)
                 {
                     _dressHappiness[i] = eFaceStates.SAD;
                     _dressHappiness[0] = eFaceStates.HAPPY;
+                    _currentDress = i;
                 }
             }
         }
