@@ -407,6 +407,15 @@ internal class MVoodoo : Minigame
 		_parent = pointer;
 	}
 
+	private void RefreshLocations()
+	{
+		for (int i = 0; i < _locationsSprites.Count && i < _locations.Count; i++)
+		{
+			Vector2 loc = _locationsSprites[i].GetPosition(true);
+			_locations[i] = new Point(loc.x, ConsVariable.SCREEN_HEIGHT - loc.y);
+		}
+	}
+
 	/// <summary>
 	/// This releases at most one spirit per click. minDist carries over between iterations, so the
 	/// 70-unit check fires on the first index whose distance, or an earlier closer one, is at most
@@ -416,6 +425,7 @@ internal class MVoodoo : Minigame
 	{
 		mouseposition.x = x / ConsVariable._ScaleX;
 		mouseposition.y = y / ConsVariable._ScaleY;
+		RefreshLocations();
 		float minDist = 100f;
 		for (int i = 0; i < _locations.Count; i++)
 		{
@@ -471,6 +481,7 @@ internal class MVoodoo : Minigame
 		// that.
 		float minDist = 1600f;
 		float minDist2 = 0f;
+		RefreshLocations();
 		int index = -1;
 		for (int i = 0; i < _locations.Count; i++)
 		{
