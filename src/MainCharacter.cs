@@ -653,14 +653,14 @@ public class MainCharacter : InputHandler
 		
 		Station st = Singleton.GetInstance()._stationManager.GetStationFromID(id);
 
-		// Normally one slot fewer than QUEUE_LIMIT is open. While the head task is being worked it
-		// still takes a slot, so one more entry is allowed. With QUEUE_LIMIT 6: 5 queued, or 6
-		// while working.
+		// One slot fewer than QUEUE_LIMIT is open. While the head task is being worked it still
+		// takes a slot, and the limit stays the same because only QUEUE_LIMIT-1 queue sprites
+		// follow slot 0. With QUEUE_LIMIT 6: 5 entries.
 		int limiteditter = QUEUE_LIMIT-1;
 
 		if(_taskQueue.Count > 0 && _focusedTask == _taskQueue[0] && IsWorking())
 		{
-			limiteditter = QUEUE_LIMIT;
+			limiteditter = QUEUE_LIMIT-1;
 		}
         if (_taskQueue.Count < limiteditter)
         {
@@ -1105,7 +1105,7 @@ public class MainCharacter : InputHandler
 
         Station st = Singleton.GetInstance()._stationManager.GetStationFromID(_focusedTask);
 
-        if(CheckWakingZombies(st))
+        if(st != null && CheckWakingZombies(st))
         {
 			return;
 		}
