@@ -467,9 +467,9 @@ class Map
 				wayPointAdjacentIDList = FilterWalkablePoints(wayPointAdjacentIDList);
 			}
 			
-			// Throws if no neighbour is left, for example when every adjacent point is unwalkable
-			// and was filtered out.
-			int next = wayPointAdjacentIDList[0];
+			// If no neighbour is left, for example when every adjacent point is unwalkable and was
+			// filtered out, the next step is taken from the open list.
+			int next = wayPointAdjacentIDList.Count > 0 ? wayPointAdjacentIDList[0] : currentPoint;
 			bool comeBack = false;
 			foreach(int pt in wayPointAdjacentIDList)
 			{
