@@ -22,8 +22,8 @@ internal class MinigameManager
 		// Each enum value maps to the name used in the microgames file; GetCash only returns a
 		// value for types added here.
 		_microgameMap.Add(eMinigamesType.FORMALIN ,"Formalin Mixture");
-		_microgameMap.Add(eMinigamesType.FACEFIX, "Select Clothes");
-		_microgameMap.Add(eMinigamesType.SUITUP, "Zombie Retouch");
+		_microgameMap.Add(eMinigamesType.FACEFIX, "Zombie Retouch");
+		_microgameMap.Add(eMinigamesType.SUITUP, "Select Clothes");
 		_microgameMap.Add(eMinigamesType.CASKET, "Casket Cleaning");
 		_microgameMap.Add(eMinigamesType.ZOMBIFIX, "Body Fixing");
 
