@@ -394,8 +394,8 @@ public class MoveableEntity {
 			_as3D.AdjustLayering();
 		}
 
-		if (_shadow != null) {
-			// Reads _as even when only _as3D is set.
+		if (_shadow != null && _as != null) {
+			// Follows _as only; a shadow on an _as3D-only entity keeps its layer.
 			_shadow.SetZPosition(_as.GetZPosition() - 0.0001f);
 		}
 	}
