@@ -61,8 +61,8 @@ internal class MovingParticlesFades : MonoBehaviour {
 	public void ReuseMe(iParticle spr) {
 		spr.SetVisible(true);
 		_currentInterp += 3;
-		// The equality wraps back only when the point count is a multiple of 3.
-		if (_currentInterp == _points.Count)
+		// Wrap back when fewer than three points remain for a full segment.
+		if (_currentInterp + 3 > _points.Count)
 			_currentInterp = 0;
 
 		List<Vector2> controlPoints = new List<Vector2>();
