@@ -447,6 +447,7 @@ public class NoMessWindow : MonoBehaviour
 			_iconSprite.SetVisible(true);
 
 			_skipCallback = true;
+			_currentNoMess = false;
 		}
 		else
 		{
