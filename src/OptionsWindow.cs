@@ -334,12 +334,13 @@ public class OptionsWindow : MonoBehaviour, InputHandler
 	public void CancelClicked()
 	{
 		// Reloads the Singleton fields from saved options, undoing live slider and toggle edits,
-		// then pushes those values back into the widgets and the music volume.
+		// then pushes those values back into the widgets and the music and effects volumes.
 		Singleton.GetInstance()._optionsData.SyncSingletonValues();
 		_bgmSlider.SetValue(Singleton.GetInstance()._BGMvolume);
 		Singleton.GetInstance()._soundManagerGameobject.SetVolumeBGM(Singleton.GetInstance()._BGMvolume);
 		
 		_sfxSlider.SetValue(Singleton.GetInstance()._SFXvolume);
+		Singleton.GetInstance()._soundManagerGameobject.SetVolumeSFX(Singleton.GetInstance()._SFXvolume);
 		
 		// Toggle is used only when values differ so each box ends up matching the restored
 		// setting.
