@@ -95,7 +95,7 @@ public class PerfectNotificationWindow : InputHandler {
         _movement.StartEntry();
         _backgroundGroup.SetActiveRecursively(true);
         Singleton.GetInstance().ShowBlackLayer(100f);
-        Singleton.GetInstance()._zombieWindowActive =true;
+        Singleton.GetInstance()._perfectWindowActive =true;
 
         Singleton.GetInstance()._uiManager.Hide();
     }
