@@ -125,7 +125,7 @@ class PowerUpManager : InputHandler{
             }
 
             //only load if it is unlocked
-            if(_unlockedPowerups[filename]){
+            if(_unlockedPowerups.ContainsKey(filename) && _unlockedPowerups[filename]){
                 // A second entry with the same filename throws ArgumentException, because
                 // tobeloadSprites uses the filename as its key.
                 tobeloadSprites.Add(filename, attributes);
