@@ -826,9 +826,9 @@ public class ProfileData{
 		string assistantsLocked = PlayerData.GetInstance().GetPlayerString(_playername, "assistantsStates", string.Empty);
 		
 		if(asstName != null){
-            // This is a substring check, so a name contained in another stored name counts as
-            // present and is not appended.
-            if (!assistantsLocked.Contains(asstName) || assistantsLocked == string.Empty){
+            // Each stored pair starts after a ':' or at the start, so a name contained in another
+            // stored name does not count as present.
+            if (!(":" + assistantsLocked).Contains(":" + asstName + "|") || assistantsLocked == string.Empty){
                 if (assistantsLocked.Length > 0) {
                     assistantsLocked += ":" + asstName + "|" + (int)lockState;
                 } else {
