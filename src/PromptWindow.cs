@@ -433,9 +433,8 @@ public class PromptWindow : InputHandler
 	{
 		foreach (Button button in _buttonInUI)
 		{
-			// Case-sensitive; "button_OK" does not contain "ok", so that button's action stays
-			// unchanged.
-			if (button._buttonname.Contains("ok") == true)
+			// Case-insensitive, so "button_OK" matches "ok" and gets the new action.
+			if (button._buttonname.ToLower().Contains("ok") == true)
 			{
 				button.SetActionUponClick(function, this);
 			}
