@@ -84,6 +84,7 @@ internal class ReplayWindow : InputHandler
 			return false;
 		}
 		_iconRects.Add(new Rect((float)det._x,(float)det._y,(float)det._width,(float)det._height));
+		_iconZombieRect = new Rect((float)det._x,(float)det._y,(float)det._width,(float)det._height);
 		// Runs once, on the tenth slot. It builds a second row under the first, giving 20 icons in
 		// all. Slots past the tenth are stored but get no sprites.
 		if(_iconRects.Count == 10)
@@ -366,10 +367,10 @@ internal class ReplayWindow : InputHandler
 		// The layer is pushed before activation so clicks reach only this panel while it is open.
 		Singleton.GetInstance()._inputManager.PushLayer(eInputLayers.RECAP,this,LayerControl.PROCESS_THIS_LAYER_ONLY);
 		recapGroup.SetActiveRecursively(true);
-		// The order matters: ShowIconZombies positions and shows served+escaped icons, then
-		// SetupZombieIcons hides them all and shows just the served ones with their face textures.
-		ShowIconZombies(replayServed,replayEscaped);
+		// The order matters: SetupZombieIcons gives the served icons their face textures, then
+		// ShowIconZombies positions and shows served+escaped icons.
 		SetupZombieIcons(replayServed,lvldet);
+		ShowIconZombies(replayServed,replayEscaped);
 		Singleton.GetInstance()._soundManagerGameobject.PlaySFX("windowopen",false);
 			
 	}
