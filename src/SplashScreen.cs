@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using UnityEngine;
 using System.Xml;
+using System.Globalization;
 using Debug = UnityEngine.Debug;
 
 /// <summary>
@@ -96,7 +97,7 @@ class SplashScreen : MonoBehaviour
         {
             // Keeps the 4:3 box that fits inside the screen. 1920x1080: w = (1080 / 3) * 4 = 1440,
             // giving 1440x1080. 1080x1920: h = (1080 / 4) * 3 = 810, giving 1080x810.
-            if (w >= h)
+            if ((w / 4) > (h / 3))
             {
                 w = (h / 3) * 4;
             }
@@ -124,12 +125,12 @@ class SplashScreen : MonoBehaviour
         {
             XmlAttributeCollection attributes = item.Attributes;
 
-            float time = float.Parse(attributes.GetNamedItem("time").Value);
+            float time = float.Parse(attributes.GetNamedItem("time").Value, CultureInfo.InvariantCulture);
             string filename = attributes.GetNamedItem("filename").Value;
-            float x = float.Parse(attributes.GetNamedItem("x").Value);
-            float y = float.Parse(attributes.GetNamedItem("y").Value);
-            float scaleX = float.Parse(attributes.GetNamedItem("w").Value);
-            float scaleY = float.Parse(attributes.GetNamedItem("h").Value);
+            float x = float.Parse(attributes.GetNamedItem("x").Value, CultureInfo.InvariantCulture);
+            float y = float.Parse(attributes.GetNamedItem("y").Value, CultureInfo.InvariantCulture);
+            float scaleX = float.Parse(attributes.GetNamedItem("w").Value, CultureInfo.InvariantCulture);
+            float scaleY = float.Parse(attributes.GetNamedItem("h").Value, CultureInfo.InvariantCulture);
 
             Sprite splash = new Sprite();
             splash.InitSprite(filename, "icons/splash/" + filename, _parentObject);
