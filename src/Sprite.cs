@@ -582,8 +582,8 @@ public class Sprite
 
 	public float GetAlpha() 
 	{	
-		// Returns double the material alpha, so it is not the inverse of SetAlpha.
-		float nAlpha = GetColor().a * 2.0f;
+		// Returns the material alpha, so it is the inverse of SetAlpha.
+		float nAlpha = GetColor().a;
 		return nAlpha;
 	}
 	
