@@ -118,8 +118,8 @@ public class Sprite2D
         // inset moves so the box can keep it afterwards.
         if (_boundingBox != null)
         {
-            adjustX     = _boundingBox.GetBottomLeft().x - pixelTest.x;
-            adjustY     = _boundingBox.GetBottomLeft().y - pixelTest.y;
+            adjustX     = _boundingBox.GetBottomLeft().x / ConsVariable._ScaleX - pixelTest.x;
+            adjustY     = _boundingBox.GetBottomLeft().y / ConsVariable._ScaleY - pixelTest.y;
         }
 
         Rect tRect      = RemoveScaleFromRect(this._guitexture.pixelInset);
@@ -161,8 +161,8 @@ public class Sprite2D
         {
             //update bounding box
             this._boundingBox.Empty();
-            this._boundingBox.AddToContain(new Vector2(tRect.x - adjustX, tRect.y - adjustY));
-            this._boundingBox.AddToContain(new Vector2(tRect.x - adjustX + this._rSize.x, tRect.y - adjustY + this._rSize.y));
+            this._boundingBox.AddToContain(new Vector2((tRect.x - adjustX) * ConsVariable._ScaleX, (tRect.y - adjustY) * ConsVariable._ScaleY));
+            this._boundingBox.AddToContain(new Vector2((tRect.x - adjustX + this._rSize.x) * ConsVariable._ScaleX, (tRect.y - adjustY + this._rSize.y) * ConsVariable._ScaleY));
 
             this._boundingBox.DrawDebug(false);
         }
@@ -199,7 +199,7 @@ public class Sprite2D
 
 
 
-        this._guitexture.pixelInset = tRect;
+        this._guitexture.pixelInset = new Rect(tRect.x * ConsVariable._ScaleX, tRect.y * ConsVariable._ScaleY, tRect.width * ConsVariable._ScaleX, tRect.height * ConsVariable._ScaleY);
 
         positionInPoint.x = tRect.x + _rSize.x / 2;
         positionInPoint.y = tRect.y + _rSize.y / 2;
@@ -375,11 +375,11 @@ public class Sprite2D
         tRect.height    /= ConsVariable._ScaleY;
         if(_flip < 0)
         {
-            r.width *= -1;
+            tRect.width *= -1;
 
             if (_flip < 0)
             {
-                r.x -= _anchor.x * 2; 
+                tRect.x -= _anchor.x * 2; 
             }
         }
         tRect           = RemovePowerOf2(tRect);
@@ -458,12 +458,6 @@ public class Sprite2D
         _bottomPosition.x = xx;
         _bottomPosition.y = yy;
 
-
-        // A flipped sprite's inset is shifted by twice the anchor x, so that shift is undone here.
-        if (GetFlipped())
-        {
-            _bottomPosition.x -= 2 * _anchor.x;
-        }
 
         return _bottomPosition;
     }
