@@ -119,6 +119,7 @@ public class Sprite3D
 
   public void SetTexture(Texture2D texture)
   {
+    _texture = texture;
     ProceduralTexturedQuad spriteQuad = _spriteGameObject.GetComponent<ProceduralTexturedQuad>();
     spriteQuad.SetTexture(_texture, _rawSize);
   }
@@ -274,8 +275,8 @@ public class Sprite3D
   {
     if (center)
     {
-      left = left + _scale.x * _rawSize.x * 0.5f;
-      top = top + _scale.y * _rawSize.y * 0.5f;
+      left = left - _scale.x * _rawSize.x * 0.5f;
+      top = top - _scale.y * _rawSize.y * 0.5f;
     }
     SetPosition(left, top, GetZPosition());
   }
@@ -451,10 +452,8 @@ public class Sprite3D
 
   public float GetAlpha()
   {
-    float alpha = GetColor().a;
-    // Reports twice the material alpha: a stored 0.25 reads as 0.5.
-    alpha *= 2;
-    return alpha;
+    // Reports the material alpha, the inverse of SetAlpha.
+    return GetColor().a;
   }
 
   public void SetColor(Color color)
