@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 
 /// <summary>
 /// Level controller for the stone-throwing scene. Loading runs one step per frame while the LOADING
@@ -90,10 +91,10 @@ class StoneDef : MonoBehaviour, InputHandler{
                     ConsVariable.StoneDef_MaxPowerShots = int.Parse(colls.GetNamedItem("MaxPowerShots").Value);
 
                     //Chance of poweruping at all
-                    ConsVariable.StoneDef_PowerupChance = float.Parse(colls.GetNamedItem("PowerupChance").Value);
-                    ConsVariable.StoneDef_DualChance = float.Parse(colls.GetNamedItem("DualChance").Value);
-                    ConsVariable.StoneDef_TripleChance = float.Parse(colls.GetNamedItem("TripleChance").Value);
-                    ConsVariable.StoneDef_ScatterSpread = float.Parse(colls.GetNamedItem("ScatterSpread").Value);
+                    ConsVariable.StoneDef_PowerupChance = float.Parse(colls.GetNamedItem("PowerupChance").Value, CultureInfo.InvariantCulture);
+                    ConsVariable.StoneDef_DualChance = float.Parse(colls.GetNamedItem("DualChance").Value, CultureInfo.InvariantCulture);
+                    ConsVariable.StoneDef_TripleChance = float.Parse(colls.GetNamedItem("TripleChance").Value, CultureInfo.InvariantCulture);
+                    ConsVariable.StoneDef_ScatterSpread = float.Parse(colls.GetNamedItem("ScatterSpread").Value, CultureInfo.InvariantCulture);
 
                     //[0] Time for graveyard zombie wakeup
                     ConsVariable.StoneDef_ZombiesTime0 = int.Parse(colls.GetNamedItem("ZombiesTime0").Value);
@@ -103,19 +104,19 @@ class StoneDef : MonoBehaviour, InputHandler{
                     ConsVariable.StoneDef_ZombiesTime80 = int.Parse(colls.GetNamedItem("ZombiesTime80").Value);
 
                     //Time between all zombie wakeup
-                    ConsVariable.StoneDef_MinRandomTime = float.Parse(colls.GetNamedItem("MinRandomTime").Value);
-                    ConsVariable.StoneDef_MaxRandomTime = float.Parse(colls.GetNamedItem("MaxRandomTime").Value);
+                    ConsVariable.StoneDef_MinRandomTime = float.Parse(colls.GetNamedItem("MinRandomTime").Value, CultureInfo.InvariantCulture);
+                    ConsVariable.StoneDef_MaxRandomTime = float.Parse(colls.GetNamedItem("MaxRandomTime").Value, CultureInfo.InvariantCulture);
 
-                    ConsVariable.StoneDef_GameTime = float.Parse(colls.GetNamedItem("GameTime").Value);
+                    ConsVariable.StoneDef_GameTime = float.Parse(colls.GetNamedItem("GameTime").Value, CultureInfo.InvariantCulture);
                     ConsVariable.StoneDef_HitScore = int.Parse(colls.GetNamedItem("HitScore").Value);
 
-                    ConsVariable.StoneDef_WalkSpeedAdjust = float.Parse(colls.GetNamedItem("StoneSpeedAdjust").Value);
-                    ConsVariable.StoneDef_BulletSpeed = float.Parse(colls.GetNamedItem("BulletSpeed").Value);
-                    ConsVariable.StoneDef_StunDelay = float.Parse(colls.GetNamedItem("StunDelay").Value);
+                    ConsVariable.StoneDef_WalkSpeedAdjust = float.Parse(colls.GetNamedItem("StoneSpeedAdjust").Value, CultureInfo.InvariantCulture);
+                    ConsVariable.StoneDef_BulletSpeed = float.Parse(colls.GetNamedItem("BulletSpeed").Value, CultureInfo.InvariantCulture);
+                    ConsVariable.StoneDef_StunDelay = float.Parse(colls.GetNamedItem("StunDelay").Value, CultureInfo.InvariantCulture);
 
                     // The tolerance is parsed as a float and truncated toward zero, so "2.9"
                     // becomes 2.
-                    ConsVariable.StoneDef_BonnieTolerance = (int)float.Parse(colls.GetNamedItem("BonnieTolerance").Value);
+                    ConsVariable.StoneDef_BonnieTolerance = (int)float.Parse(colls.GetNamedItem("BonnieTolerance").Value, CultureInfo.InvariantCulture);
                 }
             }
             SetLoadLayerText("loading images");
