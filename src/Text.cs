@@ -54,7 +54,7 @@ public class Text{
     }
     public void DestroyText(){
         foreach(GUIText obj in _guiTexts){
-            Object.Destroy(obj);
+            Object.Destroy(obj.gameObject);
         }
         _guiTexts.Clear();
 
