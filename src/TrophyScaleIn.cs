@@ -128,10 +128,9 @@ internal class TrophyScaleIn
 
     private void ScaleSprite(Sprite2D spr, Rect original, float width, float height)
     {
-        float ratioFromOrig = this.GetRatioFromOrig(original.width, width);
-        // For example, with original x = 0, width 100 and current width 80, the ratio is 0.8 and x
-        // becomes 80·0.8/2 = 32.
-        spr.SetPixelInset(new Rect(original.x + ((width * ratioFromOrig) / 2f), original.y + ((height * ratioFromOrig) / 2f), width, height));
+        // For example, with original x = 0, width 100 and current width 80, x becomes
+        // (100 - 80)/2 = 10, keeping the sprite centred.
+        spr.SetPixelInset(new Rect(original.x + ((original.width - width) / 2f), original.y + ((original.height - height) / 2f), width, height));
     }
 
     private void ScaleTrophy(float ratio)
