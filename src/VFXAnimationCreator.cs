@@ -64,7 +64,7 @@ public class VFXAnimationCreator : MonoBehaviour, InputHandler {
 			sprite.SetZPosition(ConsVariable.UILayerNumer + index);
 			sprite.SetParentTransform(bg);
 
-			int currentAnimationIndex = 0;
+			int currentAnimationIndex = animationCountIndex[i];
 
 			// imageSpriteTypes and animationCountIndex are read by the same index as imageList, so
 			// all three lists must be the same length.
@@ -72,9 +72,9 @@ public class VFXAnimationCreator : MonoBehaviour, InputHandler {
 				sprite.GetGameObject().AddComponent<Animation>();
 				sprite.GetGameObject().animation.playAutomatically = false;
 
-				// This loop runs from 0 through animationCountIndex[i], both ends included, which
-				// is not the start-to-next-start range that playback and saving use.
-				while(currentAnimationIndex <= animationCountIndex[i]) {
+				// This loop runs from animationCountIndex[i] up to the next image's start, or the
+				// list end for the last image, the same range that playback and saving use.
+				while(currentAnimationIndex < (i == imageList.Count - 1 ? imageAnimations.Count : animationCountIndex[i + 1])) {
 					Debug.Log ("currentAnimationIndex = " + currentAnimationIndex);
 					Debug.Log ("animationCountIndex[i] = " + animationCountIndex[i]);
 					string animationName = imageAnimations[currentAnimationIndex];
