@@ -137,8 +137,8 @@ public class WeaponsManager : InputHandler
 		if (i >= 0 && i < _weaponSprites.Count)
 		{
 			_selectedItem = i;
-			// Earlier barrels are not hidden here, so calling this with a lower index leaves the
-			// old sprite visible.
+			// Every barrel is hidden first, so only the selected one stays visible.
+			foreach (Sprite s in _weaponSprites) s.SetVisible(false);
 			_weaponSprites[_selectedItem].SetVisible(true);
 
 			// The last weapon has no upgrade, so the arrow keeps its previous visibility.
