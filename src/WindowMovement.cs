@@ -365,6 +365,7 @@ public class WindowMovement : MonoBehaviour {
 			}
 			else {
 				offsetY = 0.0f;
+				_startOffset = 0.0f;
 				// The state is set before the callback, so the callback already sees NORMAL and
 				// may start a leave.
 				_state = windowState.NORMAL;
