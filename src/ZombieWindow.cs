@@ -15,6 +15,8 @@ public class ZombieWindow : InputHandler
 	private List<Button> _buttonInUI = new List<Button>();
 	
 	private bool _containsInfo;
+	// The picture of the entry held now.
+	private Sprite2D _infoSprite;
 
     private List<Rect> _zombieRects = new List<Rect>();
 
@@ -96,6 +98,7 @@ public class ZombieWindow : InputHandler
         // Kept hidden here; the window's entry animation shows it.
         zomSprite.SetVisible(false);
         _movement.AddSprite2DToWindow(zomSprite);
+        _infoSprite = zomSprite;
 
         // Only this window receives input until Hide pops the layer.
         Singleton.GetInstance()._inputManager.PushLayer(eInputLayers.ZOMBIEINFO, this, LayerControl.PROCESS_THIS_LAYER_ONLY);
@@ -208,6 +211,7 @@ public class ZombieWindow : InputHandler
         _layerNumber += 0.001f;
         sprite.SetVisible(false);
         _movement.AddSprite2DToWindow(sprite);
+        _infoSprite = sprite;
         _containsInfo = true;
         Singleton.GetInstance()._zombieWindowActive = true;
     }
@@ -340,6 +344,14 @@ public class ZombieWindow : InputHandler
 		Singleton.GetInstance()._inputManager.PopLayer(eInputLayers.ZOMBIEINFO);
 		Singleton.GetInstance().GlobalResume();
 		Singleton.GetInstance()._zombieWindowActive = false;
+		// The entry is done: a later one may use the window, and this picture leaves the group so
+		// that showing the group again does not bring it back.
+		_containsInfo = false;
+		if (_infoSprite != null)
+		{
+			_infoSprite.GetGameObject().transform.parent = null;
+			_infoSprite = null;
+		}
 	}
 	
 	public bool IsVisible()

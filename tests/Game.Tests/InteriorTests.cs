@@ -139,6 +139,19 @@ public class InteriorTests
 	}
 
 	[Fact]
+	public void AZombieMetForTheFirstTimeIsIntroducedAfterTheSideQuestsWindow()
+	{
+		// Level 2 opens with its side quests' window; Granny, not met yet, is introduced when she
+		// is knocked out, in a window that shows her alone.
+		GameRun game = new GameRun().SeedProfile("Ann", Profile(AllTutorials, "1|0|0|0", "zombiesplayed=zombie1"));
+		Play(game, ToLevel2, "wait 350", InfoContinue, "wait 1200", "dump");
+		string[] granny = game.Dump(0);
+		Assert.Equal("Granny", Text(granny, "/ZombieInfoWindow/textZombieInfoWindow0 "));
+		Assert.False(Shows(granny, "/ZombieInfoWindow/sprite sidequesticon "));
+		Assert.Equal("zombie1|zombie2", game.Saved("player_Ann.txt")["zombiesplayed"]);
+	}
+
+	[Fact]
 	public void ThePauseWindowOffersHelpOptionsResumeRetryAndTheMainMenu()
 	{
 		GameRun game = new GameRun().SeedProfile("Ann", Profile(AllTutorials, "0|0|0|0", Met));
