@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.Collections.Generic;
 using UnityEngine;
+using System.Globalization;
 
 /// <summary>
 /// Groups several Sprite2D objects under one parent GameObject and drives them as one animation;
@@ -312,8 +313,8 @@ public class AnimatedSprite3D : MonoBehaviour{
 			int w = int.Parse(attributes.GetNamedItem("w").Value);
 			int h = int.Parse(attributes.GetNamedItem("h").Value);
 
-			float regx = float.Parse(attributes.GetNamedItem("regx").Value);
-			float regy = float.Parse(attributes.GetNamedItem("regy").Value);
+			float regx = float.Parse(attributes.GetNamedItem("regx").Value, CultureInfo.InvariantCulture);
+			float regy = float.Parse(attributes.GetNamedItem("regy").Value, CultureInfo.InvariantCulture);
 
 			Frame f = new Frame();
 			f._topLeftUv.x = x/spriteBgSize.x;

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
 using System.Reflection;
+using System.Globalization;
 
 /// <summary>
 /// Plays one XML-described pop-up: Initialize loads sprites and steps, Play runs the steps in
@@ -120,8 +121,8 @@ public class AnimatedPopup
     private void LoadAnimatedSprite(XmlNode node, string name)
     {
         string xmlname = node.Attributes.GetNamedItem("xml").Value;
-        float x = float.Parse(node.Attributes.GetNamedItem("x").Value);
-        float y = float.Parse(node.Attributes.GetNamedItem("y").Value);
+        float x = float.Parse(node.Attributes.GetNamedItem("x").Value, CultureInfo.InvariantCulture);
+        float y = float.Parse(node.Attributes.GetNamedItem("y").Value, CultureInfo.InvariantCulture);
         // The filmstrip's xml and image paths both use the xml attribute, and that attribute is
         // also the key for _animationList. Two animated sprites with the same xml name make Add
         // throw.
@@ -145,8 +146,8 @@ public class AnimatedPopup
         Sprite2D image = new Sprite2D();
         string imagename = node.Attributes.GetNamedItem("image").Value;
         image.InitSprite("popup-" + name, "Images/Popups/Animated/" + name + "/" + imagename);
-        float x = float.Parse(node.Attributes.GetNamedItem("x").Value);
-        float y = float.Parse(node.Attributes.GetNamedItem("y").Value);
+        float x = float.Parse(node.Attributes.GetNamedItem("x").Value, CultureInfo.InvariantCulture);
+        float y = float.Parse(node.Attributes.GetNamedItem("y").Value, CultureInfo.InvariantCulture);
 
         image.SetBottomPosition(x, y);
         image.SetZPosition(ConsVariable.MiniGamesLogoEnd + _layer);

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Xml;
+using System.Globalization;
 
 /// <summary>
 /// One assistant from fldata's AssistantData/Assistant nodes. _index is not in the node: the
@@ -28,6 +29,6 @@ public class AssistantDetails
 		_cost = int.Parse(attribs.GetNamedItem("cost").Value);
 		_minimumLevel = int.Parse(attribs.GetNamedItem("minimumLevel").Value);
 		_stationType = int.Parse(attribs.GetNamedItem("stationType").Value);
-		_walkSpeed = float.Parse(attribs.GetNamedItem("walkSpeed").Value);
+		_walkSpeed = float.Parse(attribs.GetNamedItem("walkSpeed").Value, CultureInfo.InvariantCulture);
 	}
 }

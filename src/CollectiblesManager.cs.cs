@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 
 /// <summary>
 /// Side quest for one level: either static hidden sprites or one roaming animal, picked from the
@@ -76,10 +77,10 @@ class CollectiblesManager : InputHandler
                 {
                     XmlAttributeCollection childAttrib = child.Attributes;
                     string filename = childAttrib.GetNamedItem("filename").Value;
-                    float x = float.Parse(childAttrib.GetNamedItem("posX").Value);
-                    float y = float.Parse(childAttrib.GetNamedItem("posY").Value);
-                    float w = float.Parse(childAttrib.GetNamedItem("w").Value);
-                    float h = float.Parse(childAttrib.GetNamedItem("h").Value);
+                    float x = float.Parse(childAttrib.GetNamedItem("posX").Value, CultureInfo.InvariantCulture);
+                    float y = float.Parse(childAttrib.GetNamedItem("posY").Value, CultureInfo.InvariantCulture);
+                    float w = float.Parse(childAttrib.GetNamedItem("w").Value, CultureInfo.InvariantCulture);
+                    float h = float.Parse(childAttrib.GetNamedItem("h").Value, CultureInfo.InvariantCulture);
                     bool moving = bool.Parse(childAttrib.GetNamedItem("moving").Value);
 
                     // A "moving" child makes the level an animal level; the break stops reading

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 
 /// <summary>
 /// One zombie type from fldata: its identity from a CustomerData/Customer node and its tuning
@@ -44,7 +45,7 @@ public class CustomerDetails
 
 			XmlAttributeCollection attribs = child.Attributes;
 			string name = attribs.GetNamedItem("name").Value;
-			_attributes[name] = float.Parse(attribs.GetNamedItem("value").Value);
+			_attributes[name] = float.Parse(attribs.GetNamedItem("value").Value, CultureInfo.InvariantCulture);
 		}
 	}
 

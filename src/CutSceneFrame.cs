@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 
 /// <summary>
 /// One frame of a cutscene: an image that appears at its start time, runs its transitions one
@@ -36,12 +37,12 @@ internal class CutSceneFrame
 	{
 		XmlAttributeCollection attribs = node.Attributes;
 		_framename = attribs.GetNamedItem("name").Value;
-		_framestartend = new Vector2(float.Parse(attribs.GetNamedItem("start").Value), float.Parse(attribs.GetNamedItem("end").Value));
+		_framestartend = new Vector2(float.Parse(attribs.GetNamedItem("start").Value, CultureInfo.InvariantCulture), float.Parse(attribs.GetNamedItem("end").Value, CultureInfo.InvariantCulture));
 
-		float x = float.Parse(attribs.GetNamedItem("x").Value);
-		float y = float.Parse(attribs.GetNamedItem("y").Value);
-		float w = float.Parse(attribs.GetNamedItem("w").Value);
-		float h = float.Parse(attribs.GetNamedItem("h").Value);
+		float x = float.Parse(attribs.GetNamedItem("x").Value, CultureInfo.InvariantCulture);
+		float y = float.Parse(attribs.GetNamedItem("y").Value, CultureInfo.InvariantCulture);
+		float w = float.Parse(attribs.GetNamedItem("w").Value, CultureInfo.InvariantCulture);
+		float h = float.Parse(attribs.GetNamedItem("h").Value, CultureInfo.InvariantCulture);
 
 		GameObject group = new GameObject();
 		group.name = "frame " + _framename;
@@ -137,7 +138,7 @@ internal class CutSceneFrame
 		XmlAttributeCollection attribs = node.Attributes;
 		CutsceneTransition transition = new CutsceneTransition();
 		transition._type = (cutsceneTransitions)System.Enum.Parse(typeof(cutsceneTransitions), attribs.GetNamedItem("type").Value, true);
-		transition._timer = float.Parse(attribs.GetNamedItem("time").Value) / 1000f;
+		transition._timer = float.Parse(attribs.GetNamedItem("time").Value, CultureInfo.InvariantCulture) / 1000f;
 		transition._spr = _sprite;
 
 		float x = ReadFloat(attribs, "x", frameX);
@@ -174,6 +175,6 @@ internal class CutSceneFrame
 			return defaultValue;
 		}
 
-		return float.Parse(attrib.Value);
+		return float.Parse(attrib.Value, CultureInfo.InvariantCulture);
 	}
 }

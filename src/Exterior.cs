@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using System.Xml;
+using System.Globalization;
 
 
 /// <summary>
@@ -83,12 +84,12 @@ class Exterior : MonoBehaviour, InputHandler
 
                     // The parse calls throw if the matched node lacks an attribute or holds an
                     // unparsable number.
-                    ConsVariable.GraveyardBonus = float.Parse(xmlAttributeCollection.GetNamedItem("GraveyardBonus").Value);
+                    ConsVariable.GraveyardBonus = float.Parse(xmlAttributeCollection.GetNamedItem("GraveyardBonus").Value, CultureInfo.InvariantCulture);
                     ConsVariable.GraveyardWhackWalkingPoints = int.Parse(xmlAttributeCollection.GetNamedItem("WhackWalkPoints").Value);
                     ConsVariable.GraveyardWhackPopupPoints = int.Parse(xmlAttributeCollection.GetNamedItem("WhackPopPoints").Value);
-                    ConsVariable.GraveyardGameTime = float.Parse(xmlAttributeCollection.GetNamedItem("GraveyardTime").Value);
-                    ConsVariable.GraveyardPatienceRateMultiplier = float.Parse(xmlAttributeCollection.GetNamedItem("GravePatienceMultiplier").Value);
-                    ConsVariable.whackZombieWalkSpeed = float.Parse(xmlAttributeCollection.GetNamedItem("WhackSpeedAdjust").Value);
+                    ConsVariable.GraveyardGameTime = float.Parse(xmlAttributeCollection.GetNamedItem("GraveyardTime").Value, CultureInfo.InvariantCulture);
+                    ConsVariable.GraveyardPatienceRateMultiplier = float.Parse(xmlAttributeCollection.GetNamedItem("GravePatienceMultiplier").Value, CultureInfo.InvariantCulture);
+                    ConsVariable.whackZombieWalkSpeed = float.Parse(xmlAttributeCollection.GetNamedItem("WhackSpeedAdjust").Value, CultureInfo.InvariantCulture);
                 }
             }
             

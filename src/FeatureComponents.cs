@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 internal class UpgradeManager
 {
@@ -71,10 +72,10 @@ internal class UpgradeManager
 
                     //read data from the attributes
                     string callbackFunction = atributes.GetNamedItem("action").Value;
-                    // float.Parse and int.Parse use the current culture and throw on a missing
+                    // float.Parse (invariant culture) and int.Parse throw on a missing
                     // attribute or bad text, which aborts loading every remaining station.
-                    float parameters = float.Parse(atributes.GetNamedItem("value").Value);
-                    float price = float.Parse(atributes.GetNamedItem("price").Value);
+                    float parameters = float.Parse(atributes.GetNamedItem("value").Value, CultureInfo.InvariantCulture);
+                    float price = float.Parse(atributes.GetNamedItem("price").Value, CultureInfo.InvariantCulture);
                     int levelLimit = int.Parse(atributes.GetNamedItem("levelindex").Value);
 
                     // The four per-station lists are appended together, so index i in each

@@ -1,6 +1,7 @@
 using System.Xml;
 using System.Collections.Generic;
 using UnityEngine;
+using System.Globalization;
 
 /// <summary>
 /// Cuts a filmstrip image into one Sprite2D per frame, for AnimatedSprite/AnimatedSprite2D and
@@ -34,8 +35,8 @@ public class Filmstrip
 			int y = int.Parse(attributes.GetNamedItem("y").Value);
 			int w = int.Parse(attributes.GetNamedItem("w").Value);
 			int h = int.Parse(attributes.GetNamedItem("h").Value);
-			float regx = float.Parse(attributes.GetNamedItem("regx").Value);
-			float regy = float.Parse(attributes.GetNamedItem("regy").Value);
+			float regx = float.Parse(attributes.GetNamedItem("regx").Value, CultureInfo.InvariantCulture);
+			float regy = float.Parse(attributes.GetNamedItem("regy").Value, CultureInfo.InvariantCulture);
 
 			Texture2D frameTexture = CutFrame(strip, x, y, w, h);
 			Singleton.GetInstance()._textureManager.AddTextureToPool(imagePath + "/frame" + i, frameTexture, keepTextures);

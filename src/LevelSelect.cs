@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
+using System.Globalization;
 
 /// <summary>
 /// Level selection screen. Loads in stages across frames while a LOADING input layer exists, then
@@ -495,8 +496,8 @@ internal class LevelSelect : MonoBehaviour, InputHandler
 
 	        foreach(XmlNode childNode in node.ChildNodes)
 	        {
-                float x = float.Parse(childNode.Attributes.GetNamedItem("x").Value);
-                float y = float.Parse(childNode.Attributes.GetNamedItem("y").Value);
+                float x = float.Parse(childNode.Attributes.GetNamedItem("x").Value, CultureInfo.InvariantCulture);
+                float y = float.Parse(childNode.Attributes.GetNamedItem("y").Value, CultureInfo.InvariantCulture);
 
                 // Each waypoint takes 0.3.
                 qmpList.Add(new QMPath(new Vector2(x, y), 0.3f));
@@ -661,9 +662,9 @@ internal class LevelSelect : MonoBehaviour, InputHandler
 
     private void LoadAmbientAnimation(XmlAttributeCollection attrib)
     {
-        float posX = float.Parse(attrib.GetNamedItem("posX").Value);
-        float posY = float.Parse(attrib.GetNamedItem("posY").Value);
-        float time = float.Parse(attrib.GetNamedItem("time").Value);
+        float posX = float.Parse(attrib.GetNamedItem("posX").Value, CultureInfo.InvariantCulture);
+        float posY = float.Parse(attrib.GetNamedItem("posY").Value, CultureInfo.InvariantCulture);
+        float time = float.Parse(attrib.GetNamedItem("time").Value, CultureInfo.InvariantCulture);
         string fileName = attrib.GetNamedItem("filename").Value;
 
         AnimatedSprite anim = new AnimatedSprite(fileName, "Images/Levelselect/ambients/" + fileName);
@@ -679,11 +680,11 @@ internal class LevelSelect : MonoBehaviour, InputHandler
     private void LoadAmbientInterpolation(XmlAttributeCollection attrib)
     {
         Sprite spr = new Sprite();
-        float posX = float.Parse(attrib.GetNamedItem("posX").Value);
-        float posY = float.Parse(attrib.GetNamedItem("posY").Value);
-        float toX = float.Parse(attrib.GetNamedItem("toX").Value);
-        float toY = float.Parse(attrib.GetNamedItem("toY").Value);
-        float time = float.Parse(attrib.GetNamedItem("time").Value);
+        float posX = float.Parse(attrib.GetNamedItem("posX").Value, CultureInfo.InvariantCulture);
+        float posY = float.Parse(attrib.GetNamedItem("posY").Value, CultureInfo.InvariantCulture);
+        float toX = float.Parse(attrib.GetNamedItem("toX").Value, CultureInfo.InvariantCulture);
+        float toY = float.Parse(attrib.GetNamedItem("toY").Value, CultureInfo.InvariantCulture);
+        float time = float.Parse(attrib.GetNamedItem("time").Value, CultureInfo.InvariantCulture);
         string fileName = attrib.GetNamedItem("filename").Value;
 
         spr.InitSprite("ambient_" + fileName, "Images/LevelSelect/ambients/" + fileName);
@@ -986,8 +987,8 @@ internal class LevelSelect : MonoBehaviour, InputHandler
                     continue;
                 XmlAttributeCollection attribs = layout.Attributes;
                 Vector2 item;
-                item.x = float.Parse(attribs.GetNamedItem("x").Value);
-                item.y = float.Parse(attribs.GetNamedItem("y").Value);
+                item.x = float.Parse(attribs.GetNamedItem("x").Value, CultureInfo.InvariantCulture);
+                item.y = float.Parse(attribs.GetNamedItem("y").Value, CultureInfo.InvariantCulture);
                 order_tile.Add(item);
             }
             // Layouts are keyed by position count. Two layouts with the same count make Add throw.

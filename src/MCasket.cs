@@ -4,6 +4,7 @@ using System.Timers;
 using System.Xml;
 using UnityEngine;
 using GOAnimation;
+using System.Globalization;
 
 /// <summary>
 /// Casket mini-game: each click brushes off or squashes one dirt spot, and the face mood follows
@@ -194,8 +195,8 @@ class MCasket : Minigame
             // same shift.
             float heightoffset = 70;
 
-            float xcoord = float.Parse(attributes.GetNamedItem("posX").Value);
-            float ycoord = float.Parse(attributes.GetNamedItem("posY").Value) + heightoffset;
+            float xcoord = float.Parse(attributes.GetNamedItem("posX").Value, CultureInfo.InvariantCulture);
+            float ycoord = float.Parse(attributes.GetNamedItem("posY").Value, CultureInfo.InvariantCulture) + heightoffset;
             bool stubborn = bool.Parse(attributes.GetNamedItem("stubborn").Value);
             // Stubborn spots load the "a" texture; the first click swaps it to the "b" one, so
             // both files must exist.
@@ -211,14 +212,14 @@ class MCasket : Minigame
             if (attributes.GetNamedItem("toX") != null)
             {
 
-                float toX = float.Parse(attributes.GetNamedItem("toX").Value);
-                float toY = float.Parse(attributes.GetNamedItem("toY").Value) + heightoffset;
+                float toX = float.Parse(attributes.GetNamedItem("toX").Value, CultureInfo.InvariantCulture);
+                float toY = float.Parse(attributes.GetNamedItem("toY").Value, CultureInfo.InvariantCulture) + heightoffset;
                 float _interpTime = 0.75f;
 
                 if (attributes.GetNamedItem("interptime") != null)
                 {
 
-                    _interpTime = float.Parse(attributes.GetNamedItem("interptime").Value);
+                    _interpTime = float.Parse(attributes.GetNamedItem("interptime").Value, CultureInfo.InvariantCulture);
                 }
 
                 PointInterpolate pointinterp = sprite.GetGameObject().AddComponent<PointInterpolate>();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using System.Reflection;
+using System.Globalization;
 
 class MakeupItem : UnityEngine.MonoBehaviour
 {
@@ -302,10 +303,10 @@ class MMakeUp : Minigame
 		foreach (XmlNode element in layouts[_difficulty][idx])
 		{
 			XmlAttributeCollection attributes = element.Attributes;
-			float posx = float.Parse(attributes.GetNamedItem("posX").Value);
-			float posy = float.Parse(attributes.GetNamedItem("posY").Value);
-			float width = float.Parse(attributes.GetNamedItem("w").Value);
-			float height = float.Parse(attributes.GetNamedItem("h").Value);
+			float posx = float.Parse(attributes.GetNamedItem("posX").Value, CultureInfo.InvariantCulture);
+			float posy = float.Parse(attributes.GetNamedItem("posY").Value, CultureInfo.InvariantCulture);
+			float width = float.Parse(attributes.GetNamedItem("w").Value, CultureInfo.InvariantCulture);
+			float height = float.Parse(attributes.GetNamedItem("h").Value, CultureInfo.InvariantCulture);
 			string sprName = attributes.GetNamedItem("name").Value;
 			int type = int.Parse(attributes.GetNamedItem("type").Value);			
 			
@@ -495,10 +496,10 @@ class MMakeUp : Minigame
 		foreach (XmlNode element in layouts[_difficulty][idx])
 		{
 			XmlAttributeCollection attributes = element.Attributes;
-			float posx = float.Parse(attributes.GetNamedItem("posX").Value);
-			float posy = float.Parse(attributes.GetNamedItem("posY").Value);
-			float width = float.Parse(attributes.GetNamedItem("w").Value);
-			float height = float.Parse(attributes.GetNamedItem("h").Value);
+			float posx = float.Parse(attributes.GetNamedItem("posX").Value, CultureInfo.InvariantCulture);
+			float posy = float.Parse(attributes.GetNamedItem("posY").Value, CultureInfo.InvariantCulture);
+			float width = float.Parse(attributes.GetNamedItem("w").Value, CultureInfo.InvariantCulture);
+			float height = float.Parse(attributes.GetNamedItem("h").Value, CultureInfo.InvariantCulture);
 			string sprName = attributes.GetNamedItem("name").Value;
 
 			spr = new Sprite();

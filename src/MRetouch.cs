@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Xml;
 using System.Collections.Generic;
+using System.Globalization;
 
 class MRetouch : Minigame
 {
@@ -82,11 +83,11 @@ class MRetouch : Minigame
 		foreach (XmlNode node in bg[random]) {
 			XmlAttributeCollection sss = node.Attributes;
 			
-			float posX = float.Parse(sss.GetNamedItem("posX").Value);
-			float posY = float.Parse(sss.GetNamedItem("posY").Value);
+			float posX = float.Parse(sss.GetNamedItem("posX").Value, CultureInfo.InvariantCulture);
+			float posY = float.Parse(sss.GetNamedItem("posY").Value, CultureInfo.InvariantCulture);
 			
-			float width = float.Parse(sss.GetNamedItem("w").Value);
-			float height = float.Parse(sss.GetNamedItem("h").Value);
+			float width = float.Parse(sss.GetNamedItem("w").Value, CultureInfo.InvariantCulture);
+			float height = float.Parse(sss.GetNamedItem("h").Value, CultureInfo.InvariantCulture);
 			
 			string name = sss.GetNamedItem("name").Value;
 			
@@ -115,15 +116,15 @@ class MRetouch : Minigame
 		
 		XmlAttributeCollection sss1 = bg[random].Attributes;
 		
-		float width1 = float.Parse(sss1.GetNamedItem("w").Value);
-		float height1 = float.Parse(sss1.GetNamedItem("h").Value);
+		float width1 = float.Parse(sss1.GetNamedItem("w").Value, CultureInfo.InvariantCulture);
+		float height1 = float.Parse(sss1.GetNamedItem("h").Value, CultureInfo.InvariantCulture);
 		string name1 = sss1.GetNamedItem("name").Value;
 		
 		// dY from the layout replaces the default upward travel of the hand.
-		_maxLenghtUp = float.Parse(sss1.GetNamedItem("dY").Value);
+		_maxLenghtUp = float.Parse(sss1.GetNamedItem("dY").Value, CultureInfo.InvariantCulture);
 		
-		offsetHold.x = float.Parse(sss1.GetNamedItem("oX").Value);
-		offsetHold.y = float.Parse(sss1.GetNamedItem("oY").Value);
+		offsetHold.x = float.Parse(sss1.GetNamedItem("oX").Value, CultureInfo.InvariantCulture);
+		offsetHold.y = float.Parse(sss1.GetNamedItem("oY").Value, CultureInfo.InvariantCulture);
 		
 		offsetHold.x += _parent.offset.x;
 		

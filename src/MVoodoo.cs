@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
+using System.Globalization;
 
 /// <summary>
 /// Detector mini-game: hidden spirit locations come from a randomly picked layout, MouseMove fades
@@ -172,8 +173,8 @@ internal class MVoodoo : Minigame
 		foreach (XmlNode node2 in nodes)
 		{
 			string _zName = node2.Attributes.GetNamedItem("name").Value;
-			float _zPosX = float.Parse(node2.Attributes.GetNamedItem("posX").Value);
-			float _zPosY = float.Parse(node2.Attributes.GetNamedItem("posY").Value);
+			float _zPosX = float.Parse(node2.Attributes.GetNamedItem("posX").Value, CultureInfo.InvariantCulture);
+			float _zPosY = float.Parse(node2.Attributes.GetNamedItem("posY").Value, CultureInfo.InvariantCulture);
 			Sprite currentLoc = new Sprite();
 			currentLoc.InitSprite(_zName, "Images/LevelDetails/Interior/Micro/Voodoo/" + _zName, null);
 			currentLoc.SetPosition(_zPosX, _zPosY, true, true);
@@ -188,8 +189,8 @@ internal class MVoodoo : Minigame
 			layer++;
 			if (node2.Attributes.GetNamedItem("moving") != null)
 			{
-				float _zMovePosX = float.Parse(node2.Attributes.GetNamedItem("toX").Value);
-				float _zMovePosY = float.Parse(node2.Attributes.GetNamedItem("toY").Value);
+				float _zMovePosX = float.Parse(node2.Attributes.GetNamedItem("toX").Value, CultureInfo.InvariantCulture);
+				float _zMovePosY = float.Parse(node2.Attributes.GetNamedItem("toY").Value, CultureInfo.InvariantCulture);
 				PointInterpolate pointInterpolate = currentLoc.GetGameObject().AddComponent<PointInterpolate>();
 				float _zHeight = currentLoc.GetSize(true).y;
 				// The path endpoints are flipped to bottom-origin y and lowered by the sprite

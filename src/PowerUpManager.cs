@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Xml;
 using MetricsManagement;
+using System.Globalization;
 
 class PowerUpManager : InputHandler{
     private const string CHAMOMILE = "chamomile";
@@ -139,10 +140,10 @@ class PowerUpManager : InputHandler{
         foreach(string s in tobeloadSprites.Keys){
             XmlAttributeCollection attributes = tobeloadSprites[s];
             string filename = attributes.GetNamedItem("filename").Value; 
-            float x = float.Parse(attributes.GetNamedItem("posX").Value);
-            float y = float.Parse(attributes.GetNamedItem("posY").Value);
-            float w = float.Parse(attributes.GetNamedItem("w").Value);
-            float h = float.Parse(attributes.GetNamedItem("h").Value);
+            float x = float.Parse(attributes.GetNamedItem("posX").Value, CultureInfo.InvariantCulture);
+            float y = float.Parse(attributes.GetNamedItem("posY").Value, CultureInfo.InvariantCulture);
+            float w = float.Parse(attributes.GetNamedItem("w").Value, CultureInfo.InvariantCulture);
+            float h = float.Parse(attributes.GetNamedItem("h").Value, CultureInfo.InvariantCulture);
 
             Sprite spr = new Sprite();
             spr.InitSprite(filename, "Images/powerups/" + filename, null);

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 
 
 // -------------------------------------------------------------
@@ -113,8 +114,8 @@ internal class QDSManager
         engineeringDataNodes = XMLParser.ParseXMLByElementName("Images/LevelDetails/fldata", "QueueDataXML", "EngineeringData");
         foreach (XmlNode node in engineeringDataNodes)
         {
-            ConsVariable.ChaseDistanceMargin = float.Parse(node.Attributes.GetNamedItem("ChaseCollision").Value);
-            ConsVariable.ChasePathUpdateRate = float.Parse(node.Attributes.GetNamedItem("ChaseUpdate").Value);
+            ConsVariable.ChaseDistanceMargin = float.Parse(node.Attributes.GetNamedItem("ChaseCollision").Value, CultureInfo.InvariantCulture);
+            ConsVariable.ChasePathUpdateRate = float.Parse(node.Attributes.GetNamedItem("ChaseUpdate").Value, CultureInfo.InvariantCulture);
         }
 
         // Load MicroGame Data
@@ -131,34 +132,34 @@ internal class QDSManager
                 if (child.Name == "StoneDef")
                 {
                     ConsVariable.StoneDef_MaxPowerShots = int.Parse(nodeAttributes.GetNamedItem("MaxPowerShots").Value);
-                    ConsVariable.StoneDef_PowerupChance = float.Parse(nodeAttributes.GetNamedItem("PowerupChance").Value);
-                    ConsVariable.StoneDef_DualChance = float.Parse(nodeAttributes.GetNamedItem("DualChance").Value);
-                    ConsVariable.StoneDef_TripleChance = float.Parse(nodeAttributes.GetNamedItem("TripleChance").Value);
-                    ConsVariable.StoneDef_ScatterSpread = float.Parse(nodeAttributes.GetNamedItem("ScatterSpread").Value);
+                    ConsVariable.StoneDef_PowerupChance = float.Parse(nodeAttributes.GetNamedItem("PowerupChance").Value, CultureInfo.InvariantCulture);
+                    ConsVariable.StoneDef_DualChance = float.Parse(nodeAttributes.GetNamedItem("DualChance").Value, CultureInfo.InvariantCulture);
+                    ConsVariable.StoneDef_TripleChance = float.Parse(nodeAttributes.GetNamedItem("TripleChance").Value, CultureInfo.InvariantCulture);
+                    ConsVariable.StoneDef_ScatterSpread = float.Parse(nodeAttributes.GetNamedItem("ScatterSpread").Value, CultureInfo.InvariantCulture);
                     ConsVariable.StoneDef_ZombiesTime0 = int.Parse(nodeAttributes.GetNamedItem("ZombiesTime0").Value);
                     ConsVariable.StoneDef_ZombiesTime50 = int.Parse(nodeAttributes.GetNamedItem("ZombiesTime50").Value);
                     ConsVariable.StoneDef_ZombiesTime80 = int.Parse(nodeAttributes.GetNamedItem("ZombiesTime80").Value);
-                    ConsVariable.StoneDef_MinRandomTime = float.Parse(nodeAttributes.GetNamedItem("MinRandomTime").Value);
-                    ConsVariable.StoneDef_MaxRandomTime = float.Parse(nodeAttributes.GetNamedItem("MaxRandomTime").Value);
-                    ConsVariable.StoneDef_GameTime = float.Parse(nodeAttributes.GetNamedItem("GameTime").Value);
+                    ConsVariable.StoneDef_MinRandomTime = float.Parse(nodeAttributes.GetNamedItem("MinRandomTime").Value, CultureInfo.InvariantCulture);
+                    ConsVariable.StoneDef_MaxRandomTime = float.Parse(nodeAttributes.GetNamedItem("MaxRandomTime").Value, CultureInfo.InvariantCulture);
+                    ConsVariable.StoneDef_GameTime = float.Parse(nodeAttributes.GetNamedItem("GameTime").Value, CultureInfo.InvariantCulture);
                     ConsVariable.StoneDef_HitScore = int.Parse(nodeAttributes.GetNamedItem("HitScore").Value);
-                    ConsVariable.StoneDef_WalkSpeedAdjust = float.Parse(nodeAttributes.GetNamedItem("StoneSpeedAdjust").Value);
-                    ConsVariable.StoneDef_BulletSpeed = float.Parse(nodeAttributes.GetNamedItem("BulletSpeed").Value);
-                    ConsVariable.StoneDef_StunDelay = float.Parse(nodeAttributes.GetNamedItem("StunDelay").Value);
+                    ConsVariable.StoneDef_WalkSpeedAdjust = float.Parse(nodeAttributes.GetNamedItem("StoneSpeedAdjust").Value, CultureInfo.InvariantCulture);
+                    ConsVariable.StoneDef_BulletSpeed = float.Parse(nodeAttributes.GetNamedItem("BulletSpeed").Value, CultureInfo.InvariantCulture);
+                    ConsVariable.StoneDef_StunDelay = float.Parse(nodeAttributes.GetNamedItem("StunDelay").Value, CultureInfo.InvariantCulture);
                     // Parsed as float and then truncated, so "2.9" becomes 2.
-                    ConsVariable.StoneDef_BonnieTolerance = (int)float.Parse(nodeAttributes.GetNamedItem("BonnieTolerance").Value);
+                    ConsVariable.StoneDef_BonnieTolerance = (int)float.Parse(nodeAttributes.GetNamedItem("BonnieTolerance").Value, CultureInfo.InvariantCulture);
                 }
 
 
                 // handle zombie wacking data
                 if (child.Name == "ZombieWhack")
                 {
-                    ConsVariable.GraveyardBonus = float.Parse(nodeAttributes.GetNamedItem("GraveyardBonus").Value);
+                    ConsVariable.GraveyardBonus = float.Parse(nodeAttributes.GetNamedItem("GraveyardBonus").Value, CultureInfo.InvariantCulture);
                     ConsVariable.GraveyardWhackWalkingPoints = int.Parse(nodeAttributes.GetNamedItem("WhackWalkPoints").Value);
                     ConsVariable.GraveyardWhackPopupPoints = int.Parse(nodeAttributes.GetNamedItem("WhackPopPoints").Value);
-                    ConsVariable.GraveyardGameTime = float.Parse(nodeAttributes.GetNamedItem("GraveyardTime").Value);
-                    ConsVariable.GraveyardPatienceRateMultiplier = float.Parse(nodeAttributes.GetNamedItem("GravePatienceMultiplier").Value);
-                    ConsVariable.whackZombieWalkSpeed = float.Parse(nodeAttributes.GetNamedItem("WhackSpeedAdjust").Value);
+                    ConsVariable.GraveyardGameTime = float.Parse(nodeAttributes.GetNamedItem("GraveyardTime").Value, CultureInfo.InvariantCulture);
+                    ConsVariable.GraveyardPatienceRateMultiplier = float.Parse(nodeAttributes.GetNamedItem("GravePatienceMultiplier").Value, CultureInfo.InvariantCulture);
+                    ConsVariable.whackZombieWalkSpeed = float.Parse(nodeAttributes.GetNamedItem("WhackSpeedAdjust").Value, CultureInfo.InvariantCulture);
                 }
             }
         }
@@ -222,20 +223,20 @@ internal class QDSManager
             // way.
             station._name = station._name.Replace(" ", string.Empty);
             station.SetType(int.Parse(attribs.GetNamedItem("type").Value));
-            station._time = float.Parse(attribs.GetNamedItem("time").Value);
+            station._time = float.Parse(attribs.GetNamedItem("time").Value, CultureInfo.InvariantCulture);
             station._action = attribs.GetNamedItem("action").Value;
             station._description = attribs.GetNamedItem("description").Value;
             station._cost = int.Parse(attribs.GetNamedItem("cost").Value);
 
             //set position and look
             Vector2 pos = station._look;
-            pos.x = float.Parse(attribs.GetNamedItem("lookX").Value);
-            pos.y = float.Parse(attribs.GetNamedItem("lookY").Value);
+            pos.x = float.Parse(attribs.GetNamedItem("lookX").Value, CultureInfo.InvariantCulture);
+            pos.y = float.Parse(attribs.GetNamedItem("lookY").Value, CultureInfo.InvariantCulture);
             station._look = pos;
 
             pos = station._seat;
-            pos.x = float.Parse(attribs.GetNamedItem("seatX").Value);
-            pos.y = float.Parse(attribs.GetNamedItem("seatY").Value);
+            pos.x = float.Parse(attribs.GetNamedItem("seatX").Value, CultureInfo.InvariantCulture);
+            pos.y = float.Parse(attribs.GetNamedItem("seatY").Value, CultureInfo.InvariantCulture);
             station._seat = pos;
 
             station._imagefilename = attribs.GetNamedItem("imgPath").Value;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 
 /// <summary>
 /// Repair side quest of an interior level: one station, or the item table, starts the level
@@ -54,7 +55,7 @@ public class RepairManager
 		}
 
 		string target = entry.GetNamedItem("station").Value;
-		float time = float.Parse(entry.GetNamedItem("time").Value);
+		float time = float.Parse(entry.GetNamedItem("time").Value, CultureInfo.InvariantCulture);
 		int stationLevel = -1;
 
 		if (target == ITEM_TABLE)

@@ -59,10 +59,10 @@ internal class TutorialManager : InputHandler
 					XmlAttributeCollection attributes = node.Attributes;
 					TutorialNode tutorialNode = new TutorialNode();
 					Aabb2 tutorialNodeRect = new Aabb2();
-					Vector2 pos = new Vector2(System.Single.Parse(attributes.GetNamedItem("x").Value), 
-											  System.Single.Parse(attributes.GetNamedItem("y").Value));
-					Vector2 wh = new Vector2(System.Single.Parse(attributes.GetNamedItem("w").Value), 
-											  System.Single.Parse(attributes.GetNamedItem("h").Value));
+					Vector2 pos = new Vector2(System.Single.Parse(attributes.GetNamedItem("x").Value, System.Globalization.CultureInfo.InvariantCulture), 
+											  System.Single.Parse(attributes.GetNamedItem("y").Value, System.Globalization.CultureInfo.InvariantCulture));
+					Vector2 wh = new Vector2(System.Single.Parse(attributes.GetNamedItem("w").Value, System.Globalization.CultureInfo.InvariantCulture), 
+											  System.Single.Parse(attributes.GetNamedItem("h").Value, System.Globalization.CultureInfo.InvariantCulture));
 					// An arrow start x of -1 means the node has no arrow. ActivateNodes checks for
 					// this value.
 					Vector2 arrowStart = new Vector2(-1,-1);
@@ -71,10 +71,10 @@ internal class TutorialManager : InputHandler
 					// must be present as well.
 					if(attributes.GetNamedItem("ArrowX") != null)
 					{
-						arrowStart.x = System.Single.Parse(attributes.GetNamedItem("ArrowX").Value);
-						arrowStart.y = System.Single.Parse(attributes.GetNamedItem("ArrowY").Value);
-						arrowEnd.x = System.Single.Parse(attributes.GetNamedItem("ArrowEndX").Value);
-						arrowEnd.y = System.Single.Parse(attributes.GetNamedItem("ArrowEndY").Value);
+						arrowStart.x = System.Single.Parse(attributes.GetNamedItem("ArrowX").Value, System.Globalization.CultureInfo.InvariantCulture);
+						arrowStart.y = System.Single.Parse(attributes.GetNamedItem("ArrowY").Value, System.Globalization.CultureInfo.InvariantCulture);
+						arrowEnd.x = System.Single.Parse(attributes.GetNamedItem("ArrowEndX").Value, System.Globalization.CultureInfo.InvariantCulture);
+						arrowEnd.y = System.Single.Parse(attributes.GetNamedItem("ArrowEndY").Value, System.Globalization.CultureInfo.InvariantCulture);
 					}
 					
 					// w and h are sizes, so they become the far corner. For example, x=100, y=50,
@@ -84,8 +84,8 @@ internal class TutorialManager : InputHandler
 					tutorialNodeRect.AddToContain(pos);
 					tutorialNodeRect.AddToContain(wh);
 					tutorialNode.hitbox = tutorialNodeRect;
-					tutorialNode.textPosition.x = System.Single.Parse(attributes.GetNamedItem("textX").Value);
-					tutorialNode.textPosition.y = System.Single.Parse(attributes.GetNamedItem("textY").Value);
+					tutorialNode.textPosition.x = System.Single.Parse(attributes.GetNamedItem("textX").Value, System.Globalization.CultureInfo.InvariantCulture);
+					tutorialNode.textPosition.y = System.Single.Parse(attributes.GetNamedItem("textY").Value, System.Globalization.CultureInfo.InvariantCulture);
 					tutorialNode.textId = attributes.GetNamedItem("textID").Value;
 					tutorialNode.nodeNumber = int.Parse(attributes.GetNamedItem("nodeIdx").Value);
 					// updateAt holds the integer value of tutorialEventType.
