@@ -4,7 +4,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The rules that the jobs rest on and that the game's own small classes compute.</summary>
+/// <summary>Rules that the game's own small classes compute: the countdown timer, bounding boxes, the save files.</summary>
 public class RulesTests
 {
 	[Fact]
