@@ -330,7 +330,7 @@ class CollectiblesManager : InputHandler
                         _timer.transform.parent = _parentGroup.transform;
                     }
 
-                    Countdowntimer interval = _timer.AddComponent<Countdowntimer>() as Countdowntimer;
+                    Countdowntimer interval = _timer.AddComponent<Countdowntimer>();
                     interval.Initialize(2f, "StartFadeUI", _timer, this);
                     interval.StartTimer();
                 }
@@ -365,7 +365,7 @@ class CollectiblesManager : InputHandler
                         _timer.transform.parent = _parentGroup.transform;
                     }
 
-                    Countdowntimer interval = _timer.AddComponent<Countdowntimer>() as Countdowntimer;
+                    Countdowntimer interval = _timer.AddComponent<Countdowntimer>();
                     interval.Initialize(2f, "StartFadeUI", _timer, this);
                     interval.StartTimer();
                 }
@@ -386,7 +386,7 @@ class CollectiblesManager : InputHandler
         }
 
         spr = hitSprite;
-        Fadeout fade = spr.GetGameObject().AddComponent<Fadeout>() as Fadeout;
+        Fadeout fade = spr.GetGameObject().AddComponent<Fadeout>();
         fade._maxtimer = 0.5f;
         fade.Initialize(spr, 0f);
 

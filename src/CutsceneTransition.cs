@@ -52,7 +52,7 @@ internal class CutsceneTransition
 		// keep running alongside the new one.
 		PointInterpolate pi = _spr.GetGameObject().GetComponent<PointInterpolate>();
 		Object.Destroy(pi);
-		pi = (PointInterpolate) _spr.GetGameObject().AddComponent<PointInterpolate>();
+		pi = _spr.GetGameObject().AddComponent<PointInterpolate>();
 		pi.Initialize(_startposition, _endposition, _timer, _spr);
 		pi.SetCallback(this, "DoCallBack", null);
 	}
@@ -72,7 +72,7 @@ internal class CutsceneTransition
 		
 		GameObject timerobj = new GameObject();
 		timerobj.name = "timer still image";
-		Countdowntimer ct = (Countdowntimer) timerobj.AddComponent<Countdowntimer>();
+		Countdowntimer ct = timerobj.AddComponent<Countdowntimer>();
 		ct.Initialize(_timer, "SetAlpha", timerobj, _spr, new object[]{_alphastart.y});
 		ct.StartTimer();
 		
@@ -80,7 +80,7 @@ internal class CutsceneTransition
 		// timer.
 		GameObject timercb = new GameObject();
 		timercb.name = "timer still image callback timer";
-		Countdowntimer ctcb = (Countdowntimer) timercb.AddComponent<Countdowntimer>();
+		Countdowntimer ctcb = timercb.AddComponent<Countdowntimer>();
 		ctcb.Initialize(_timer, "DoCallBack", timercb, this, null);
 		ctcb.StartTimer();
 	}
@@ -91,7 +91,7 @@ internal class CutsceneTransition
 		_spr.SetVisible(true);
 		_spr.SetAlpha(_alphastart.x);
 		
-		Fadeout fo = (Fadeout) _spr.GetGameObject().AddComponent<Fadeout>();
+		Fadeout fo = _spr.GetGameObject().AddComponent<Fadeout>();
 		fo.Initialize(_spr,0.0f);
 		// Fading is enabled only when the start alpha is above zero.
 		fo.fading = (_alphastart.x > 0.0f);

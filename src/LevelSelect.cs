@@ -104,10 +104,10 @@ internal class LevelSelect : MonoBehaviour, InputHandler
             // Both WindowMovement components sit on the same group. _movement scrolls the map.
             // _townNameMovement only slides the town-name panel, and it starts in its leave state
             // so the panel is hidden until a town is hovered or chosen.
-            _movement = _backgroundGroup.AddComponent<WindowMovement>() as WindowMovement;
+            _movement = _backgroundGroup.AddComponent<WindowMovement>();
             _movement.Start();
             _movement._state = windowState.NORMAL;
-            _townNameMovement = _backgroundGroup.AddComponent<WindowMovement>() as WindowMovement;
+            _townNameMovement = _backgroundGroup.AddComponent<WindowMovement>();
             _townNameMovement.SetEntryTime(0.3f);
             _townNameMovement._noBounce = true;
             _townNameMovement.StartLeave();
@@ -689,7 +689,7 @@ internal class LevelSelect : MonoBehaviour, InputHandler
 
         spr.InitSprite("ambient_" + fileName, "Images/LevelSelect/ambients/" + fileName);
         spr.SetPosition(posX, posY, false, true);
-        PointInterpolate pi = spr.GetGameObject().AddComponent<PointInterpolate>() as PointInterpolate;
+        PointInterpolate pi = spr.GetGameObject().AddComponent<PointInterpolate>();
 
         // Starts invisible. The interpolator fades it in over the first 10% of each loop and out
         // over the last 10%.

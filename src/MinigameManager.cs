@@ -207,7 +207,7 @@ internal class MinigameManager
 
     // The transition is attached to the caller's object and starts after the singleton fields
     // above are set.
-    Transition _returnScene = go.AddComponent<Transition>() as Transition;
+    Transition _returnScene = go.AddComponent<Transition>();
     _returnScene.Initialize(false, "Minigame");
 
 		if (_minigameProgressList.Count == 0)

@@ -46,7 +46,7 @@ public class Sprite
 		ProceduralTexturedQuad script = _spriteGameObject.GetComponent<ProceduralTexturedQuad>();
 
 		if (script == null)
-			script = (ProceduralTexturedQuad)_spriteGameObject.AddComponent<ProceduralTexturedQuad>();
+			script = _spriteGameObject.AddComponent<ProceduralTexturedQuad>();
 	}
 	
 
@@ -75,7 +75,7 @@ public class Sprite
 		ProceduralTexturedQuad script = _spriteGameObject.GetComponent<ProceduralTexturedQuad>();
 		
 		if (script == null)
-			script = (ProceduralTexturedQuad)_spriteGameObject.AddComponent<ProceduralTexturedQuad>();
+			script = _spriteGameObject.AddComponent<ProceduralTexturedQuad>();
 
 		script.SetTexture(_texture);
 	}
@@ -549,7 +549,7 @@ public class Sprite
 		ProceduralTexturedQuad script = _spriteGameObject.GetComponent<ProceduralTexturedQuad>();
 		
 		if (script == null)
-			script = (ProceduralTexturedQuad)_spriteGameObject.AddComponent<ProceduralTexturedQuad>();
+			script = _spriteGameObject.AddComponent<ProceduralTexturedQuad>();
 
 		script.SetTexture(_texture, _rawSize );
 	}

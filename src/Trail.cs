@@ -15,9 +15,9 @@ class Trail : MonoBehaviour{
         // Copies sit just behind the sprite, so the sprite draws over its trail.
         float lastZ = spr.GetGameObject().transform.localPosition.z - 0.0001f;
         _reference = spr;
-        interp  = (PointInterpolate)_reference.GetGameObject().GetComponent<PointInterpolate>();
+        interp  = _reference.GetGameObject().GetComponent<PointInterpolate>();
         if(interp==null){
-            interp =(BezierInterpolation)_reference.GetGameObject().GetComponent<BezierInterpolation>();
+            interp =_reference.GetGameObject().GetComponent<BezierInterpolation>();
         }
         touse = (touse==null ? spr : touse);
         for(int i = 0;i<count;i++){

@@ -229,7 +229,7 @@ class WhackAMole : MonoBehaviour, InputHandler
 	}
 
 	void SetLoadLayerText(string s){
-		CLoadingLayer loadWindow = (CLoadingLayer)this.gameObject.GetComponent<CLoadingLayer>();
+		CLoadingLayer loadWindow = this.gameObject.GetComponent<CLoadingLayer>();
 		if( loadWindow != null ){
 
 			if(ConsVariable.AllowCheats){
