@@ -101,7 +101,7 @@ internal class AchievementRoom : MonoBehaviour, InputHandler
             if (det._name.Contains("_position")) {
                 // Stored without the "_position" suffix so ShowInfo can look it up by item name,
                 // e.g. "bomb_position" at y 100 is stored as "bomb" at (x, 668).
-                _infoWindowPosition.Add(det._name.Replace("_position", string.Empty), new Vector2(det._x, 768 - det._y));
+                _infoWindowPosition.Add(det._name.Replace("_position", string.Empty), new Vector2(det._x, ConsVariable.SCREEN_HEIGHT - det._y));
                 continue;
             }
 			
@@ -183,7 +183,7 @@ internal class AchievementRoom : MonoBehaviour, InputHandler
             // Every window node overwrites this, so the last window node in the file becomes the
             // origin the text offsets below are measured from. Window nodes must come before the
             // text nodes for the offsets to be right.
-            _windowPosition = new Vector2(det._x, 768 - det._y);
+            _windowPosition = new Vector2(det._x, ConsVariable.SCREEN_HEIGHT - det._y);
             if (det._name.Contains("box")) // If it is the box, just spawn it
             {
                 _infoSpriteBox = new Sprite();
@@ -413,8 +413,8 @@ internal class AchievementRoom : MonoBehaviour, InputHandler
 		
         // The sprites take top-left coordinates while the text takes bottom-left, hence 768 - y
         // here only.
-        _infoSprite.SetPosition (x, 768 - y, false, false);
-        _infoSpriteBox.SetPosition (x, 768 - y, false, false);
+        _infoSprite.SetPosition (x, ConsVariable.SCREEN_HEIGHT - y, false, false);
+        _infoSpriteBox.SetPosition (x, ConsVariable.SCREEN_HEIGHT - y, false, false);
         _infoTitle.SetPosition (x + _titleOffset.x, y + _titleOffset.y);
         _infoDescription.SetPosition (x + _descriptionOffset.x, y + _descriptionOffset.y);
         _infoProgress.SetPosition (x + _progressOffset.x, y + _progressOffset.y);

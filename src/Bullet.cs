@@ -89,7 +89,7 @@ public class Bullet {
 		start.y = ConsVariable.StoneDef_StartY;
 		if(vec.x == start.x && vec.y == start.y)
 			return false;
-		Rect rec = new Rect(0,0,1024,768);
+		Rect rec = new Rect(0,0,ConsVariable.SCREEN_WIDTH,ConsVariable.SCREEN_HEIGHT);
 		bool idle = true;
 		float i = 1;
 		// Extends the launch-to-aim line in steps of 0.1 until it leaves the screen, so the shot

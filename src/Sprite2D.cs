@@ -107,7 +107,7 @@ public class Sprite2D
         this.rawY               = y;
         this.rawX               = x;
 
-        float max_height = 768f;
+        float max_height = SCREEN_HEIGHT;
 
         float adjustX = 0;
         float adjustY = 0;
@@ -189,7 +189,7 @@ public class Sprite2D
         bool checkFull  = true;
 
         float height    = !checkFull? (_texture.height):(boundingH);
-        float y2        = 768f - (y + height);
+        float y2        = SCREEN_HEIGHT - (y + height);
 
 
         tRect.x         = x;
@@ -281,7 +281,7 @@ public class Sprite2D
             }
         }
 
-        float max_height    = 768f;
+        float max_height    = SCREEN_HEIGHT;
         float y2            = max_height - (y + height);
 
         // Centring moves the origin left by half the width and up by half the height, so the
@@ -335,7 +335,7 @@ public class Sprite2D
             width           = (int)size.x;
             height          = (int)bBox.GetSize().y;
         }
-        float max_height = 768f;
+        float max_height = SCREEN_HEIGHT;
         float y2        = max_height - (y + height);
 
         if ( center )
@@ -428,7 +428,7 @@ public class Sprite2D
             }
         }
 
-        float max_height    = 768f;
+        float max_height    = SCREEN_HEIGHT;
         // The passed y is the sprite's bottom edge, so the height is not subtracted: y=700 puts
         // the inset origin at 68.
         float y2            = max_height - y;
@@ -449,7 +449,7 @@ public class Sprite2D
     {
         Rect pixelInset = RemoveScaleFromRect(this._guitexture.pixelInset);
         float xx        = pixelInset.x;
-        float yy        = 768 - pixelInset.y;
+        float yy        = SCREEN_HEIGHT - pixelInset.y;
 
         if (center)
         {
@@ -467,7 +467,7 @@ public class Sprite2D
         Rect pixelInset = RemoveScaleFromRect(this._guitexture.pixelInset);
         float xx        = pixelInset.x;
         // Converts the bottom-left inset back to a top-left position on the 768-high layout.
-        float yy        = 768 - (pixelInset.y + pixelInset.height );
+        float yy        = SCREEN_HEIGHT - (pixelInset.y + pixelInset.height );
 
         if (center)
         {
