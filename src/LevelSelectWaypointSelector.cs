@@ -41,7 +41,6 @@ public class LevelSelectWaypointSelector : MonoBehaviour{
         map2.SetVisible( false );
 
         dot = new Sprite();
-        dot = new Sprite();
         dot.InitSprite( "loca_carriage" ,dot_location, null);
         dot.Set3DWorldPosition( 0 , 0 , 1 );
         dot.SetParentTransform( gameObject );
