@@ -435,8 +435,7 @@ public class ConfirmationWindow : InputHandler
 		{
 			if(bt._buttonname.Contains("no"))
 			{
-				// Unlike SetConfirmationAction, this adds without clearing, so any existing
-				// no-action still runs too.
+				// The button holds one action, so this replaces the no-action set before.
 				bt.SetActionUponClick(function, this);
 			}
 		}

@@ -255,8 +255,8 @@ class LevelCustomerManager
     {
         if (!Singleton.GetInstance()._isMinigame && !Singleton.GetInstance()._inputManager.LayerExist( eInputLayers.TUTORIAL_INGAME ))
         {
-            // Timers are paused while a seat is free and resumed while none is, as the shown call
-            // passes IsSeatAvaialble() straight through as the pause flag.
+            // Timers run while a seat is free and stop while none is, as IsSeatAvaialble() is passed
+            // as Pause's play flag.
             StopGoAllTimerIncomingZombie( IsSeatAvaialble() );
         }
     }
