@@ -657,11 +657,6 @@ public class MainCharacter : InputHandler
 		// takes a slot, and the limit stays the same because only QUEUE_LIMIT-1 queue sprites
 		// follow slot 0. With QUEUE_LIMIT 6: 5 entries.
 		int limiteditter = QUEUE_LIMIT-1;
-
-		if(_taskQueue.Count > 0 && _focusedTask == _taskQueue[0] && IsWorking())
-		{
-			limiteditter = QUEUE_LIMIT-1;
-		}
         if (_taskQueue.Count < limiteditter)
         {
             if(Singleton.GetInstance()._Interior)
