@@ -38,8 +38,9 @@ public class CreditsAnimated : MonoBehaviour, InputHandler
 			handler.SetCallBack(this);
 			handler.Initialize();
 			// Outside the end credits only START batch scenes are picked; once LoadNextScene in
-			// CutSceneUi has set _isEndCredits, every scene can be picked.
-			if (Singleton.GetInstance()._isEndCredits || handler.animationBatchType == CreditsAnimationBatchType.START)
+			// CutSceneUi has set _isEndCredits, every scene can be picked. alwaysShow scenes never
+			// play or report an end, so they are never picked.
+			if (!handler.alwaysShow && (Singleton.GetInstance()._isEndCredits || handler.animationBatchType == CreditsAnimationBatchType.START))
 			{
 				_animationList.Add(handler);
 			}

@@ -1244,8 +1244,7 @@ public class MainCharacter : InputHandler
 
 	/// <summary>
 	/// Looks at the zombie's station against the last two visited IDs. When the newest entry
-	/// matches, the bonus depends on whether index 1 also matches. Because of how the loop indexes,
-	/// a two-entry history makes both checks look at the same entry.
+	/// matches, the bonus depends on whether the one before it also matches.
 	/// </summary>
 	public int GetChainBonus(Customer zombie)
 	{
@@ -1271,7 +1270,7 @@ public class MainCharacter : InputHandler
             {
                 presentCStation = (_previousSationsIDs[x] == st._stationID);
             }
-            else if (x == 1)
+            else if (x == _previousSationsIDs.Count - 2)
             {
                 pastCStation = (_previousSationsIDs[x] == st._stationID);
             }
